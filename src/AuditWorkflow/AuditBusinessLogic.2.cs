@@ -4,7 +4,7 @@ using System.Web.UI.WebControls;
 using System.Data;
 using System.Web;
 
-namespace AuditWorkflow
+namespace GARTALIN
 {
     public partial class AuditBusinessLogic
     {

@@ -3,24 +3,14 @@ using System.Linq;
 using System.Text;
 using System.Data;
 using System.Web;
-using Common.SQLData;
 
-namespace AuditWorkflow
+namespace GARTALIN
 {
     /// <summary>
     /// 业务逻辑类
     /// </summary>
     public partial class AuditBusinessLogic
     {
-        /// <summary>
-        /// Doubles every single quote so a value can sit inside a quoted SQL literal, for example
-        /// O'Neil becomes O''Neil. A null input is returned as null.
-        /// </summary>
-        private static string EscapeSql(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
-        }
-
         /// <summary>
         /// 正常流程审批
         /// </summary>

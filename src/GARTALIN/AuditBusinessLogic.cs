@@ -14,7 +14,7 @@ namespace GARTALIN
     /// <summary>
     /// 登陆信息
     /// </summary>
-    public class AuditBusinessLogic
+    public partial class AuditBusinessLogic
     {
         public Page page;
         public RHUserModel model;
@@ -221,7 +221,7 @@ namespace GARTALIN
                 case 1:
                     days = 31; break;
                 case 2:
-                    if (year % 4 == 0)
+                    if (DateTime.IsLeapYear(year))
                     {
                         days = 29;
                         break;
@@ -821,7 +821,7 @@ namespace GARTALIN
                 dr = dt.Rows[i];
                 for (int j = 0; j < ColCount; j++)
                 {
-                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], dr[j].ToString().Replace("\r", "").Replace("\n", "").Replace("\t", "\\t").Replace("\\", "/"));
+                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], dr[j].ToString().Replace("\r", "").Replace("\n", "").Replace("\\", "/").Replace("\t", "\\t"));
                     if (j < ColCount2)
                     {
                         jsons.Append(",");

@@ -4,7 +4,7 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Reflection;
 using System.Text;
-using MyExcel = Excel;
+using MyExcel = Microsoft.Office.Interop.Excel;
 using GARTALIN;
 
 namespace GARTALIN
