@@ -51,7 +51,12 @@ namespace System.Data.OracleClient
         public void Open()
         {
             Inner.Open();
-            using (MySqlCommand cmd = new MySqlCommand("SET SESSION sql_mode='ORACLE'", Inner))
+            Run("SET SESSION sql_mode='ORACLE'");
+        }
+
+        internal void Run(string sql)
+        {
+            using (MySqlCommand cmd = new MySqlCommand(sql, Inner))
             {
                 cmd.ExecuteNonQuery();
             }
@@ -62,9 +67,13 @@ namespace System.Data.OracleClient
             Inner.Close();
         }
 
+        /// <summary>
+        /// Started with START TRANSACTION: MySql.Data's own BEGIN reads as a PL/SQL block in Oracle mode.
+        /// </summary>
         public OracleTransaction BeginTransaction()
         {
-            return new OracleTransaction(Inner.BeginTransaction());
+            Run("START TRANSACTION");
+            return new OracleTransaction(this);
         }
 
         public void Dispose()
@@ -75,21 +84,21 @@ namespace System.Data.OracleClient
 
     public sealed class OracleTransaction
     {
-        internal readonly MySqlTransaction Inner;
+        private readonly OracleConnection connection;
 
-        internal OracleTransaction(MySqlTransaction inner)
+        internal OracleTransaction(OracleConnection connection)
         {
-            Inner = inner;
+            this.connection = connection;
         }
 
         public void Commit()
         {
-            Inner.Commit();
+            connection.Run("COMMIT");
         }
 
         public void Rollback()
         {
-            Inner.Rollback();
+            connection.Run("ROLLBACK");
         }
     }
 
@@ -152,7 +161,7 @@ namespace System.Data.OracleClient
                 + " SELECT {0} FROM connect_by {1} ORDER BY connect_by_level",
                 m.Groups["cols"].Value, m.Groups["t"].Value, m.Groups["cond"].Value, m.Groups["a"].Value, m.Groups["b"].Value));
             sql = Placeholder.Replace(sql, m => m.Groups[1].Success ? "@" + m.Groups[1].Value : m.Value);
-            MySqlCommand cmd = new MySqlCommand(sql, Connection.Inner, Transaction == null ? null : Transaction.Inner);
+            MySqlCommand cmd = new MySqlCommand(sql, Connection.Inner);
             foreach (OracleParameter p in parameters)
             {
                 cmd.Parameters.AddWithValue("@" + p.ParameterName.TrimStart(':'), p.Value ?? DBNull.Value);
