@@ -37,7 +37,7 @@ namespace Tests
         {
             var props = values.GetType().GetProperties();
             Exec(string.Format("insert into {0} ({1}) values ({2})", table,
-                string.Join(",", props.Select(p => p.Name)), string.Join(",", props.Select(p => "@" + p.Name))), values);
+                string.Join(",", props.Select(p => "`" + p.Name + "`")), string.Join(",", props.Select(p => "@" + p.Name))), values);
             return Track(table, values);
         }
 
@@ -87,7 +87,7 @@ namespace Tests
             {
                 var props = row.Item2.GetType().GetProperties();
                 Exec(string.Format("delete from {0} where {1}", row.Item1,
-                    string.Join(" and ", props.Select(p => p.Name + " <=> @" + p.Name))), row.Item2);
+                    string.Join(" and ", props.Select(p => "`" + p.Name + "` <=> @" + p.Name))), row.Item2);
             }
         }
     }

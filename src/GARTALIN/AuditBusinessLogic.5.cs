@@ -374,9 +374,7 @@ namespace GARTALIN
                 DataTable dtI = GetDataSets(str2).Tables[0];
                 if (dtI.Rows.Count > 0)
                 {
-                    // Here the step list is loaded with the current step's item id. The
-                    // AuditsSteps overloads pass the process-set id instead.
-                    GetAuditData(stepsh, dc, barcode, auditrange, dtI.Rows[0]["id"].ToString());
+                    GetAuditData(stepsh, dc, barcode, auditrange, dtIno.Rows[0]["id"].ToString());
                     // Only AUDITITEMMAN is checked here, so a deputy listed in D_AUDITITEMMAN is
                     // not granted the step by this method.
                     if (dtI.Rows[0]["AUDITITEMMAN"].ToString().IndexOf(userid) != -1)
