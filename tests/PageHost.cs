@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Web;
 using System.Web.Hosting;
@@ -12,6 +13,7 @@ namespace Tests
     [Serializable]
     public class PageResult
     {
+        public int Status;
         public string Headers = "";
         public string Body = "";
     }
@@ -38,7 +40,12 @@ namespace Tests
                 {
                     host = (PageHost)ApplicationHost.CreateApplicationHost(typeof(PageHost), "/", WebDir);
                 }
-                return host.Serve("job=" + type.FullName + "." + job + (query == "" ? "" : "&" + query), cookies);
+                var result = host.Serve("job=" + type.FullName + "." + job + (query == "" ? "" : "&" + query), cookies);
+                if (result.Status >= 500)
+                {
+                    throw new InvalidOperationException(HttpUtility.HtmlDecode(Regex.Replace(result.Body.Substring(Math.Max(0, result.Body.IndexOf("<div id=\"main\">"))), "<[^>]*>", "")));
+                }
+                return result;
             }
         }
 
@@ -71,6 +78,11 @@ namespace Tests
             public override string GetKnownRequestHeader(int index)
             {
                 return index == HeaderCookie ? cookies : base.GetKnownRequestHeader(index);
+            }
+
+            public override void SendStatus(int statusCode, string statusDescription)
+            {
+                Result.Status = statusCode;
             }
 
             public override void SendKnownResponseHeader(int index, string value)

@@ -82,7 +82,7 @@ namespace Microsoft.Office.Interop.Excel
         public _Workbook Add(object Template)
         {
             _Workbook book = new _Workbook();
-            Add(book);
+            base.Add(book);
             return book;
         }
     }
@@ -264,7 +264,8 @@ namespace Microsoft.Office.Interop.Excel
             copy.Shapes = new Shapes();
             copy.Shapes.AddRange(Shapes);
             copy.PageSetup = PageSetup.Clone();
-            int at = Before != null ? Book.Worksheets.IndexOf((_Worksheet)Before) : Book.Worksheets.IndexOf((_Worksheet)After) + 1;
+            _Worksheet before = Before as _Worksheet;
+            int at = before != null ? Book.Worksheets.IndexOf(before) : Book.Worksheets.IndexOf((_Worksheet)After) + 1;
             Book.Worksheets.Insert(at, copy);
         }
     }
