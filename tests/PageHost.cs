@@ -38,7 +38,10 @@ namespace Tests
             {
                 if (host == null)
                 {
-                    host = (PageHost)ApplicationHost.CreateApplicationHost(typeof(PageHost), "/", WebDir);
+                    // Started from a domain of its own: Mono's ASP.NET takes over the configuration
+                    // of the domain that starts it, and the tests read their own App.config.
+                    var launcher = AppDomain.CreateDomain("launcher", null, AppDomain.CurrentDomain.SetupInformation);
+                    host = ((PageHost)launcher.CreateInstanceAndUnwrap(typeof(PageHost).Assembly.FullName, typeof(PageHost).FullName)).Start();
                 }
                 var result = host.Serve("job=" + type.FullName + "." + job + (query == "" ? "" : "&" + query), cookies);
                 if (result.Status >= 500)
@@ -47,6 +50,11 @@ namespace Tests
                 }
                 return result;
             }
+        }
+
+        public PageHost Start()
+        {
+            return (PageHost)ApplicationHost.CreateApplicationHost(typeof(PageHost), "/", WebDir);
         }
 
         public PageResult Serve(string query, string cookies)
