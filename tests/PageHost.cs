@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -38,23 +39,15 @@ namespace Tests
             {
                 if (host == null)
                 {
-                    // Started from a domain of its own: Mono's ASP.NET takes over the configuration
-                    // of the domain that starts it, and the tests read their own App.config.
-                    var launcher = AppDomain.CreateDomain("launcher", null, AppDomain.CurrentDomain.SetupInformation);
-                    host = ((PageHost)launcher.CreateInstanceAndUnwrap(typeof(PageHost).Assembly.FullName, typeof(PageHost).FullName)).Start();
+                    host = (PageHost)ApplicationHost.CreateApplicationHost(typeof(PageHost), "/", WebDir);
                 }
                 var result = host.Serve("job=" + type.FullName + "." + job + (query == "" ? "" : "&" + query), cookies);
                 if (result.Status >= 500)
                 {
-                    throw new InvalidOperationException(HttpUtility.HtmlDecode(Regex.Replace(result.Body.Substring(Math.Max(0, result.Body.IndexOf("<div id=\"main\">"))), "<[^>]*>", "")));
+                    throw new InvalidOperationException(WebUtility.HtmlDecode(Regex.Replace(result.Body.Substring(Math.Max(0, result.Body.IndexOf("<div id=\"main\">"))), "<[^>]*>", "")));
                 }
                 return result;
             }
-        }
-
-        public PageHost Start()
-        {
-            return (PageHost)ApplicationHost.CreateApplicationHost(typeof(PageHost), "/", WebDir);
         }
 
         public PageResult Serve(string query, string cookies)

@@ -2,7 +2,6 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using ALREVIO.Files;
@@ -212,7 +211,8 @@ namespace Tests
             {
                 var r = Run("Download", "id=" + key);
                 Assert.Equal("contents " + key, r.Body);
-                Assert.Contains("Content-Disposition: attachment; filename=" + HttpUtility.UrlEncode("报告 1.txt"), r.Headers);
+                // 报告 1.txt, URL-encoded: HttpUtility here would hand this domain's configuration to Mono's ASP.NET.
+                Assert.Contains("Content-Disposition: attachment; filename=%e6%8a%a5%e5%91%8a+1.txt", r.Headers);
                 Assert.Contains("application/octet-stream", r.Headers);
                 var missing = Run("Download", "id=" + (key + 1));
                 Assert.Contains("alert('文件已经不存在！');", missing.Body);
