@@ -268,6 +268,8 @@ namespace Tests
             Assert.Equal(new object[] { false, 1, 1 }, new[] { first.PageSetup.Zoom, first.PageSetup.FitToPagesTall, first.PageSetup.FitToPagesWide });
             Assert.Equal(56.69, first.PageSetup.TopMargin, 2);
             Assert.Equal(new[] { "Sheet1", "副本" }, excel.m_objSheets.Select(s => s.Name));
+            excel.pageSetup.PageSetupGo(XlPageOrientation.xlPortrait, false);
+            Assert.Equal(new object[] { XlPageOrientation.xlPortrait, 100 }, new[] { first.PageSetup.Orientation, first.PageSetup.Zoom });
 
             Assert.Throws<ArgumentException>(() => excel.ToExcel());
             excel.ToDownLoad();

@@ -76,14 +76,12 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
-    public class Workbooks : List<_Workbook>
+    public class Workbooks
     {
         /// <summary>A new workbook with one sheet, Sheet1.</summary>
         public _Workbook Add(object Template)
         {
-            _Workbook book = new _Workbook();
-            base.Add(book);
-            return book;
+            return new _Workbook();
         }
     }
 
