@@ -19,14 +19,13 @@ namespace System.Data.OracleClient
 
     public sealed class OracleParameter
     {
+        /// <summary>The type is not kept: MariaDB converts the bound value to the column's type.</summary>
         public OracleParameter(string name, OracleType oracleType)
         {
             ParameterName = name;
-            OracleType = oracleType;
         }
 
         public string ParameterName { get; set; }
-        public OracleType OracleType { get; set; }
         public object Value { get; set; }
     }
 
