@@ -201,6 +201,8 @@ namespace Tests
             Granted(button, 2);
             Assert.Equal("return AssayAudit('title');", button.Attributes["onclick"]);
             Denied(Press(b => logic.Audits(Rows.OraConn, Id("d"), dc, doc, Range, "Apply", "title", b)), 2);
+            // An id that is only part of a listed approver's id is not that approver.
+            Denied(Press(b => logic.Audits(Rows.OraConn, Id(""), dc, doc, Range, "Apply", "title", b)), 2);
             Approve(2, "b");
             Approve(4, "c");
             Finished(Press(b => logic.Audits(Rows.OraConn, Id("c"), dc, doc, Range, "Apply", "title", b)));
@@ -216,6 +218,7 @@ namespace Tests
             Assert.Equal(List("1|科室审核|An", "2|部门审核|Bai", "4|厂长审批|Chen"), list.Value);
             Assert.Equal("1", current.Value);
             Denied(Press(b => logic.Audits(Id("d"), dc, doc, Range, "Apply", "title", b, list, current)), 2);
+            Denied(Press(b => logic.Audits(Id(""), dc, doc, Range, "Apply", "title", b, list, current)), 2);
         }
 
         [Fact]
@@ -251,6 +254,17 @@ namespace Tests
             Denied(Travel("a"), 1);
             Granted(KQApply("e"), 1);
             Denied(Leader("a"), 1);
+        }
+
+        [Fact]
+        public void ADesignatedApproverNamedAmongOthersTakesTheDepartmentStep()
+        {
+            LeaderFlow();
+            Delegate("f;e");
+            Granted(Travel("e"), 1);
+            Granted(Leader("e"), 1);
+            Granted(KQApply("e"), 1);
+            Denied(Travel("a"), 1);
         }
 
         [Fact]
@@ -343,11 +357,25 @@ namespace Tests
         }
 
         [Fact]
+        public void TrainingDepartmentStepGoesToEveryListedApproverOfTheDepartment()
+        {
+            Dept("L", null);
+            Person("a", "An", "L");
+            Person("c", "Cai", "L");
+            Step(1, "支部审核", "a;c", isshbm: 1, flowrole: "支部");
+            Granted(Pypx("a"), 1);
+            Granted(Pypx("c"), 1);
+        }
+
+        [Fact]
         public void PartyStepsGoToThePostHolderOrToTheListedApprovers()
         {
             OrganisationFlow(1);
             Granted(Dzz("a"), 1);
             Denied(Dzz("b"), 1);
+            // The post holder is matched by the whole id: a holds no post of the organisation whose holder is ab.
+            rows.Add("DJGL_DNZW_VALUE", new { dzzid = Id("Q"), dnzwid = "23001", nameid = Id("ab"), name = "Ab" });
+            Denied(Press(b => logic.ConfigureAuditButtonWithDzzCheck(Id("a"), dc, doc, Range, "DZZ", "title", b, Id("L"), Id("G"), Id("Q"), Id("m"))), 1);
             Assert.Equal(List("1|支部审核|An", "2|工会审核|An", "3|党委审核|An"),
                 Load((l, c) => logic.LoadAuditStepsByPartyRecord(dc, doc, Range, l, c, Id("L"), Id("G"), Id("P"), Id("m")))[0]);
         }
@@ -358,6 +386,7 @@ namespace Tests
             OrganisationFlow(2);
             Granted(Dzz("b"), 1);
             Denied(Dzz("c"), 1);
+            Denied(Dzz(""), 1);
             Assert.Equal(List("1|支部审核|An,Bai", "2|工会审核|An,Bai", "3|党委审核|An,Bai"),
                 Load((l, c) => logic.LoadAuditStepsByPartyRecord(dc, doc, Range, l, c, Id("L"), Id("G"), Id("P"), Id("m")))[0]);
         }
@@ -377,6 +406,8 @@ namespace Tests
             Denied(knbf("a"), 1);
             Approve(1, "b");
             Granted(knbf("a"), 2);
+            rows.Add("U_ACCOUNT_GROUP", new { account_name = Id(""), account_units = dc, group_name = "工会" });
+            Denied(knbf(""), 2);
             Approve(2, "a");
             Denied(knbf("a"), 3);
             Assert.Equal(List("1|支部审核|Full b", "2|工会审核|Full a,Full b", "3|党委审核|"),
@@ -388,13 +419,17 @@ namespace Tests
         {
             OrganisationFlow(1);
             rows.Add("AUDITITEM", new { id = Rows.Key(), audittype = process, account_units = dc, itemorder = 4, itemname = "出纳", audititemman = Id("a;b;x"), isusing = 1, isshbm = 2 });
+            // A step of neither kind names no one.
+            rows.Add("AUDITITEM", new { id = Rows.Key(), audittype = process, account_units = dc, itemorder = 5, itemname = "归档", audititemman = Id("a"), isusing = 1, isshbm = 0 });
+            Person("", "Ding");
             Func<string, Button> lender = user => Press(b => logic.AuditsLender(Id(user), dc, doc, Range, "Loan", "title", b, Id("L"), Id("m")));
             Granted(lender("b"), 1);
             Denied(lender("c"), 1);
+            Denied(lender(""), 1);
             // The first two characters of the department code pick the listed approvers' departments.
-            Assert.Equal(List("1|支部审核|An,Bai", "2|工会审核|An,Bai", "3|党委审核|An,Bai", "4|出纳|An,Bai"),
+            Assert.Equal(List("1|支部审核|An,Bai", "2|工会审核|An,Bai", "3|党委审核|An,Bai", "4|出纳|An,Bai", "5|归档|"),
                 Load((l, c) => logic.AuditsStepsLender(dc, doc, Range, l, c, Id("L"), Id("b")))[0]);
-            Assert.Equal(List("1|支部审核|", "2|工会审核|", "3|党委审核|", "4|出纳|An,Bai"),
+            Assert.Equal(List("1|支部审核|", "2|工会审核|", "3|党委审核|", "4|出纳|An,Bai", "5|归档|"),
                 Load((l, c) => logic.AuditsStepsLender(dc, doc, Range, l, c, "zz", Id("b")))[0]);
         }
 
@@ -442,6 +477,7 @@ namespace Tests
             Assert.Equal("1:已科室审核:待办", filter("待办"));
             Assert.Equal("0:未提交:在办 2:已部门审核:在办", filter("在办"));
             Assert.Equal("4:已厂长审批:已办", filter("已办"));
+            Assert.Equal("", States(logic.AuditData(Documents(), Id(""), dc, "code", Range, "state", "todo", "待办", "未提交")));
             var none = new DataTable();
             Assert.Same(none, logic.AuditData(none, Id("b"), dc, "code", Range, "state", "todo", "待办", "未提交"));
         }
@@ -462,6 +498,24 @@ namespace Tests
             var all = Documents();
             logic.AuditData(ref all, Id("b"), dc, "code", Range, "state", "0", "未提交");
             Assert.Equal("0:未提交: 1:已科室审核: 2:已部门审核: 4:已厂长审批: X:未知状态: ::", States(all));
+            // Whose turn it is goes by whole ids.
+            Func<bool, string, string> stranger = (withConnection, type) =>
+            {
+                var dt = Documents();
+                if (withConnection)
+                {
+                    logic.AuditData(ref dt, Rows.OraConn, Id(""), dc, "code", Range, "state", type, "未提交");
+                }
+                else
+                {
+                    logic.AuditData(ref dt, Id(""), dc, "code", Range, "state", type, "未提交");
+                }
+                return States(dt);
+            };
+            Assert.Equal("::", stranger(true, "1"));
+            Assert.Equal("::", stranger(false, "1"));
+            Assert.Equal("0:未提交: 1:已科室审核: 2:已部门审核: ::", stranger(true, "2"));
+            Assert.Equal("0:未提交: 1:已科室审核: 2:已部门审核: ::", stranger(false, "2"));
         }
 
         [Fact]
@@ -472,6 +526,8 @@ namespace Tests
             Assert.Equal(1, logic.AuditPower(Id("b"), dc, doc, Range));
             Assert.Equal(0, logic.AuditPower(Rows.OraConn, Id("a"), dc, doc, Range));
             Assert.Equal(0, logic.AuditPower(Id("b"), "no unit", doc, Range));
+            Assert.Equal(0, logic.AuditPower(Id(""), dc, doc, Range));
+            Assert.Equal(0, logic.AuditPower(Rows.OraConn, Id(""), dc, doc, Range));
             Approve(2, "b");
             Approve(4, "c");
             Assert.Equal(2, logic.AuditPower(Rows.OraConn, Id("c"), dc, doc, Range));

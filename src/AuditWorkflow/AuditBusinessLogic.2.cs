@@ -47,10 +47,11 @@ namespace GARTALIN
 
                         userStr = dr["audititemman"].ToString().Split(';');
                         sb = new StringBuilder();
+                        ReceiveMan = "";
                         foreach (string user in userStr)
                         {
                             sb.AppendFormat("'{0}',", user);
-                            ReceiveMan += user + ",";
+                            ReceiveMan += user + ";";
                         }
                         string flowrole = dr["flowrole"].ToString();
                         string isshbm = dr["isshbm"].ToString();
@@ -74,7 +75,7 @@ namespace GARTALIN
                         sb = new StringBuilder();
                         foreach (DataRow dr2 in areader.Rows)
                         {
-                            if (ReceiveMan.IndexOf(dr2["id"].ToString()) != -1)
+                            if (ListContainsId(ReceiveMan, dr2["id"].ToString()))
                             {
                                 sb.AppendFormat("{0},", dr2["name"].ToString());
                             }
@@ -255,6 +256,7 @@ namespace GARTALIN
                             sb.AppendFormat("'{0}',", EscapeSqlLiteral(user));
                         }
                         string isshbm = dr["isshbm"].ToString();
+                        areader = new DataTable();
                         if (isshbm == "1")
                         {
                             StringBuilder sbUser = new StringBuilder();
@@ -351,7 +353,7 @@ namespace GARTALIN
 
                 if (dsget.Tables[0].Rows.Count >= 1)
                 {
-                    if (dsget.Tables[0].Rows[0]["AUDITITEMMAN"].ToString().IndexOf(userid) != -1)
+                    if (ListContainsId(dsget.Tables[0].Rows[0]["AUDITITEMMAN"].ToString(), userid))
                     {
                         _auditBtn.Enabled = true;
                         _auditBtn.Text = dsget.Tables[0].Rows[0]["ItemName"].ToString();
@@ -407,7 +409,7 @@ namespace GARTALIN
                 DataSet dsget = GetDataSets(sqlget);
                 if (dsget.Tables[0].Rows.Count >= 1)
                 {
-                    if (dsget.Tables[0].Rows[0]["AUDITITEMMAN"].ToString().IndexOf(userid) != -1)
+                    if (ListContainsId(dsget.Tables[0].Rows[0]["AUDITITEMMAN"].ToString(), userid))
                     {
                         str = 1;
                     }
@@ -452,7 +454,7 @@ namespace GARTALIN
                 DataSet dsget = GetDataSets(sqlget);
                 if (dsget.Tables[0].Rows.Count >= 1)
                 {
-                    if (dsget.Tables[0].Rows[0]["AUDITITEMMAN"].ToString().IndexOf(userid) != -1)
+                    if (ListContainsId(dsget.Tables[0].Rows[0]["AUDITITEMMAN"].ToString(), userid))
                     {
                         str = 1;
                     }

@@ -25,7 +25,7 @@ namespace GARTALIN
             {
                 string ip;
                 HttpRequest r = HttpContext.Current.Request;
-                if (r.ServerVariables["HTTP_X_FORWARDED_FOR"] != "")
+                if (string.IsNullOrEmpty(r.ServerVariables["HTTP_X_FORWARDED_FOR"]))
                     ip = r.ServerVariables["REMOTE_ADDR"];
                 else
                     ip = r.ServerVariables["HTTP_X_FORWARDED_FOR"];
@@ -182,7 +182,7 @@ namespace GARTALIN
                             DataSet dsx = GetDataSets(sql4);
                             if (dsx.Tables[0].Rows.Count >= 1)
                             {
-                                if (dsx.Tables[0].Rows[0]["AUDITITEMMAN"].ToString().IndexOf(userid) != -1)
+                                if (ListContainsId(dsx.Tables[0].Rows[0]["AUDITITEMMAN"].ToString(), userid))
                                 {
                                     if (dsg.Tables[0].Rows[0][0].ToString() != "")
                                     {
@@ -259,7 +259,7 @@ namespace GARTALIN
                             DataSet dsx = GetDataSets(sql4);
                             if (dsx.Tables[0].Rows.Count >= 1)
                             {
-                                if (dsx.Tables[0].Rows[0]["AUDITITEMMAN"].ToString().IndexOf(userid) != -1)
+                                if (ListContainsId(dsx.Tables[0].Rows[0]["AUDITITEMMAN"].ToString(), userid))
                                 {
                                     dt.Rows.RemoveAt(i);
                                 }
@@ -423,7 +423,7 @@ namespace GARTALIN
                             DataSet dsx = GetDataSets(sql4);
                             if (dsx.Tables[0].Rows.Count >= 1)
                             {
-                                if (dsx.Tables[0].Rows[0]["AUDITITEMMAN"].ToString().IndexOf(userid) != -1)
+                                if (ListContainsId(dsx.Tables[0].Rows[0]["AUDITITEMMAN"].ToString(), userid))
                                 {
                                     if (dsg.Tables[0].Rows[0][0].ToString() != "")
                                     {
@@ -500,7 +500,7 @@ namespace GARTALIN
                             DataSet dsx = GetDataSets(sql4);
                             if (dsx.Tables[0].Rows.Count >= 1)
                             {
-                                if (dsx.Tables[0].Rows[0]["AUDITITEMMAN"].ToString().IndexOf(userid) != -1)
+                                if (ListContainsId(dsx.Tables[0].Rows[0]["AUDITITEMMAN"].ToString(), userid))
                                 {
                                     dt.Rows.RemoveAt(i);
                                 }
@@ -629,7 +629,7 @@ namespace GARTALIN
                         rows = curStateTable.Select(string.Format("itemorder>{0} ",recordOrder ), " itemorder asc");
                         if (rows.Length > 0)
                         {
-                            if (rows[0]["audititemman"].ToString().IndexOf(userid) > -1)
+                            if (ListContainsId(rows[0]["audititemman"].ToString(), userid))
                             {
                                 row[shztname] = "待办";
                             }
@@ -665,7 +665,7 @@ namespace GARTALIN
                         rows = curStateTable.Select(string.Format("itemorder>{0} ", recordOrder), " itemorder asc");
                         if (rows.Length > 0)
                         {
-                            if (rows[0]["audititemman"].ToString().IndexOf(userid) > -1)
+                            if (ListContainsId(rows[0]["audititemman"].ToString(), userid))
                             {
                                 row[shztname] = "待办";
                             }
@@ -733,7 +733,7 @@ namespace GARTALIN
                 dt = GetDataSets(sql3).Tables[0];
                 if (dt.Rows.Count >= 1)
                 {
-                    if (dt.Rows[0]["AUDITITEMMAN"].ToString().IndexOf(userid) != -1)
+                    if (ListContainsId(dt.Rows[0]["AUDITITEMMAN"].ToString(), userid))
                     {
                         aduitBtn.Enabled = true;
                         aduitBtn.Text = dt.Rows[0]["ItemName"].ToString();

@@ -163,15 +163,13 @@ namespace GARTALIN
                             if (otherData1.Rows.Count > 0 && !string.IsNullOrEmpty(otherData1.Rows[0][0].ToString()))
                             {
                                 string manId = otherData1.Rows[0][0].ToString();
-                                // The arguments are reversed from the other calls, so the returned
-                                // value is treated as the list. When it holds several
-                                // ';'-separated ids, the user must be one of them.
-                                if (ListContainsId(userid, manId))
+                                // The returned value may hold several ';'-separated ids; the
+                                // user must be one of them.
+                                if (ListContainsId(manId, userid))
                                 {
-                                    // This query only confirms that manId exists in
-                                    // U_RS_BASICINFO. If it holds several ids, it matches no row
-                                    // and the button stays disabled.
-                                    sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}'", manId);
+                                    // This query only confirms that the user exists in
+                                    // U_RS_BASICINFO.
+                                    sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}'", SqlLiteral(userid));
                                     otherData1 = this.GetDataSets(sql1).Tables[0];
                                     if (otherData1.Rows.Count > 0)
                                     {
@@ -319,9 +317,9 @@ namespace GARTALIN
                             if (otherData1.Rows.Count > 0 && !string.IsNullOrEmpty(otherData1.Rows[0][0].ToString()))
                             {
                                 string manId = otherData1.Rows[0][0].ToString();
-                                if (ListContainsId(userid, manId))
+                                if (ListContainsId(manId, userid))
                                 {
-                                    sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}'", manId);
+                                    sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}'", SqlLiteral(userid));
                                     otherData1 = this.GetDataSets(sql1).Tables[0];
                                     if (otherData1.Rows.Count > 0)
                                     {
@@ -470,9 +468,9 @@ namespace GARTALIN
                             if (otherData1.Rows.Count > 0 && !string.IsNullOrEmpty(otherData1.Rows[0][0].ToString()))
                             {
                                 string manId = otherData1.Rows[0][0].ToString();
-                                if (ListContainsId(userid, manId))
+                                if (ListContainsId(manId, userid))
                                 {
-                                    sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}'", manId);
+                                    sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}'", SqlLiteral(userid));
                                     otherData1 = this.GetDataSets(sql1).Tables[0];
                                     if (otherData1.Rows.Count > 0)
                                     {
@@ -682,11 +680,14 @@ namespace GARTALIN
                                         DataTable deptTable = this.GetDataSets(otherSql1).Tables[0];
                                         if (deptTable.Rows.Count > 0)
                                         {
-                                            // Only the first listed approver found in the
-                                            // department is compared. If the user is not that
-                                            // person, the walk stops even when other listed
-                                            // approvers match.
-                                            if (!ListContainsId(deptTable.Rows[0]["man_id"].ToString(), userid))
+                                            // When this department has any of the listed
+                                            // approvers, only those people may approve.
+                                            string manTemp = string.Empty;
+                                            for (int j = 0; j < deptTable.Rows.Count; j++)
+                                            {
+                                                manTemp += deptTable.Rows[j]["man_id"].ToString() + ";";
+                                            }
+                                            if (!ListContainsId(manTemp, userid))
                                             {
                                                 break;
                                             }

@@ -77,9 +77,9 @@ namespace GARTALIN
                     aduitBtn.Enabled = true;
                     aduitBtn.Text = "没有" + dtI.Rows[0]["ItemName"].ToString() + "权限";
                     aduitBtn.Enabled = false;
-                    // Membership is tested by searching for userid within the stored text of the
-                    // primary (AUDITITEMMAN) or deputy (D_AUDITITEMMAN) reviewer column.
-                    if (dtI.Rows[0]["AUDITITEMMAN"].ToString().IndexOf(userid) != -1 || dtI.Rows[0]["D_AUDITITEMMAN"].ToString().IndexOf(userid) != -1)
+                    // userid must be one of the ids in the primary (AUDITITEMMAN) or deputy
+                    // (D_AUDITITEMMAN) reviewer list.
+                    if (ListContainsId(dtI.Rows[0]["AUDITITEMMAN"].ToString(), userid) || ListContainsId(dtI.Rows[0]["D_AUDITITEMMAN"].ToString(), userid))
                     {
                         StringBuilder stb = new StringBuilder();
                         // ISSHBM "1" adds a second check against DJGL_DNZW_VALUE. "2" grants
@@ -90,9 +90,9 @@ namespace GARTALIN
                             stb.AppendFormat("select nameid from DJGL_DNZW_VALUE t  where dzzid='{0}' and dnzwid='23001'", EscapeSqlLiteral(shdzzbm));
 
                             DataTable dtUserMan = GetDataSets(stb.ToString()).Tables[0];
-                            // The reviewer must appear in the nameid of the first row returned for
+                            // The reviewer must be named in the nameid of the first row returned for
                             // shdzzbm with dnzwid 23001. Only that first row is checked.
-                            if (dtUserMan.Rows.Count > 0 && dtUserMan.Rows[0]["nameid"].ToString().IndexOf(userid) != -1)
+                            if (dtUserMan.Rows.Count > 0 && ListContainsId(dtUserMan.Rows[0]["nameid"].ToString(), userid))
                             {
                                 aduitBtn.Enabled = true;
                                 aduitBtn.Text = dtI.Rows[0]["ItemName"].ToString();
@@ -178,7 +178,7 @@ namespace GARTALIN
                     aduitBtn.Enabled = true;
                     aduitBtn.Text = "没有" + dtI.Rows[0]["ItemName"].ToString() + "权限";
                     aduitBtn.Enabled = false;
-                    if (dtI.Rows[0]["AUDITITEMMAN"].ToString().IndexOf(userid) != -1 || dtI.Rows[0]["D_AUDITITEMMAN"].ToString().IndexOf(userid) != -1)
+                    if (ListContainsId(dtI.Rows[0]["AUDITITEMMAN"].ToString(), userid) || ListContainsId(dtI.Rows[0]["D_AUDITITEMMAN"].ToString(), userid))
                     {
                         DataTable dtUserGroup = new DataTable();
                         StringBuilder stb = new StringBuilder();
@@ -281,7 +281,7 @@ namespace GARTALIN
                 {
                     // This method has no ISSHBM or flowrole check. After the reviewer-column
                     // match, it only requires that userid exists in U_RS_BASICINFO.
-                    if (dtI.Rows[0]["AUDITITEMMAN"].ToString().IndexOf(userid) != -1 || dtI.Rows[0]["D_AUDITITEMMAN"].ToString().IndexOf(userid) != -1)
+                    if (ListContainsId(dtI.Rows[0]["AUDITITEMMAN"].ToString(), userid) || ListContainsId(dtI.Rows[0]["D_AUDITITEMMAN"].ToString(), userid))
                     {
 
                         string str3 = string.Format("select man_id from   U_RS_BASICINFO  where man_id='{1}'", shbmId, EscapeSqlLiteral(userid));
@@ -377,7 +377,7 @@ namespace GARTALIN
                     GetAuditData(stepsh, dc, barcode, auditrange, dtIno.Rows[0]["id"].ToString());
                     // Only AUDITITEMMAN is checked here, so a deputy listed in D_AUDITITEMMAN is
                     // not granted the step by this method.
-                    if (dtI.Rows[0]["AUDITITEMMAN"].ToString().IndexOf(userid) != -1)
+                    if (ListContainsId(dtI.Rows[0]["AUDITITEMMAN"].ToString(), userid))
                     {
                         aduitBtn.Enabled = true;
                         aduitBtn.Text = dtI.Rows[0]["ItemName"].ToString();
