@@ -81,31 +81,33 @@ namespace Tests
             Assert.StartsWith("{\"Rows\":[{\"id\":\"1\"", logic.TableToJson(dt, "ID", "none"));
             Assert.Equal("{Rows:[{a:\"暂无数据\",b:\"暂无数据\"}],Total:0}", logic.TableToJson(empty, "a|b", '|'));
             Assert.Equal("{Rows:[{\"id\":\"1\",\"name\":\"a\"},{\"id\":\"2\",\"name\":\"b\"}],\"Total\":\"2\"}", logic.TableToJson(dt, "ID", "a|b", '|'));
+            Assert.Equal("{\"Rows\":[{\"id\":\"1\",\"name\":\"a\\u0022b\\\\c\"}],\"Total\":\"1\"}", logic.TableToJson(Table(new object[] { "1", "a\"b\\c" })));
         }
 
         [Fact]
-        public void JsonKeepsColumnCaseFiltersQuotesAndNestsLists()
+        public void JsonKeepsColumnCaseEscapesQuotesAndNestsLists()
         {
             var dt = Table(new object[] { "1", "say \"hi\"" });
-            Assert.Equal("{\"Rows\":[{\"ID\":\"1\",\"Name\":\"say \"hi\"\"}],\"Total\":\"1\"}", logic.TableToJson2(dt, "ID", "none"));
-            Assert.Equal("{\"Rows\":[{\"id\":\"1\",\"name\":\"say ”hi”\"}],\"Total\":\"1\"}", logic.TableToJsonWithFilter(dt, "none"));
+            Assert.Equal("{\"Rows\":[{\"ID\":\"1\",\"Name\":\"say \\u0022hi\\u0022\"}],\"Total\":\"1\"}", logic.TableToJson2(dt, "ID", "none"));
+            Assert.Equal("{\"Rows\":[{\"id\":\"1\",\"name\":\"say \\u0022hi\\u0022\"}],\"Total\":\"1\"}", logic.TableToJsonWithFilter(dt, "none"));
             Assert.Equal("none", logic.TableToJsonWithFilter(Table(), "none"));
 
             var list = Table(new object[] { "9", "x" });
-            Assert.Equal("{\"Rows\":[{\"id\":\"1\",\"name\":\"say \"hi\"\"}],\"Total\":\"1\",\"DataRows\":[{\"ID\":\"9\",\"Name\":\"x\"}],\"DataTotal\":\"1\"}",
+            Assert.Equal("{\"Rows\":[{\"id\":\"1\",\"name\":\"say \\u0022hi\\u0022\"}],\"Total\":\"1\",\"DataRows\":[{\"ID\":\"9\",\"Name\":\"x\"}],\"DataTotal\":\"1\"}",
                 logic.TableToJson2(dt, "ID", list, "ID", "none"));
-            Assert.Equal("{\"Rows\":[{\"id\":\"1\",\"name\":\"say \"hi\"\"}],\"Total\":\"1\",\"DataRows\":[{}],\"DataTotal\":\"0\"}",
+            Assert.Equal("{\"Rows\":[{\"id\":\"1\",\"name\":\"say \\u0022hi\\u0022\"}],\"Total\":\"1\",\"DataRows\":[{}],\"DataTotal\":\"0\"}",
                 logic.TableToJson2(dt, "ID", Table(), "ID", "none"));
-            Assert.Equal("{\"Rows\":[{\"id\":\"1\",\"name\":\"say \"hi\"\"}],\"Total\":\"1\",\"DataRows\":[{\"ID\":\"9\",\"Name\":\"x\",\"orderlist\":[{\"ID\":\"7\",\"Name\":\"y\"}]}],\"DataTotal\":\"1\"}",
+            Assert.Equal("{\"Rows\":[{\"id\":\"1\",\"name\":\"say \\u0022hi\\u0022\"}],\"Total\":\"1\",\"DataRows\":[{\"ID\":\"9\",\"Name\":\"x\",\"orderlist\":[{\"ID\":\"7\",\"Name\":\"y\"}]}],\"DataTotal\":\"1\"}",
                 logic.TableToJson3(dt, "ID", list, "ID", Table(new object[] { "7", "y" }), "none"));
             Assert.Equal("none", logic.TableToJson3(Table(), "ID", list, "ID", list, "none"));
+            Assert.EndsWith("\"DataTotal\":\"2\"}", logic.TableToJson3(dt, "ID", Table(new object[] { "9", "x" }, new object[] { "8", "y" }), "ID", Table(), "none"));
         }
 
         [Fact]
-        public void SortedJsonEscapesTabsAndTurnsBackslashesToSlashes()
+        public void SortedJsonEscapesTabsAndQuotesAndTurnsBackslashesToSlashes()
         {
-            var dt = Table(new object[] { "1", "a\tb\\c" });
-            Assert.Equal("{\"Rows\":[{\"id\":\"1\",\"name\":\"a\\tb/c\"}],\"Total\":\"1\"}", logic.TableToJson(dt, "ID", true));
+            var dt = Table(new object[] { "1", "a\tb\\c\"" });
+            Assert.Equal("{\"Rows\":[{\"id\":\"1\",\"name\":\"a\\tb/c\\u0022\"}],\"Total\":\"1\"}", logic.TableToJson(dt, "ID", true));
         }
 
         [Fact]

@@ -108,6 +108,7 @@ namespace Tests
                 () => logic.ShowDialog_Error(page, "m"),
                 () => logic.ShowDialog_Successkq(page, "m"),
                 () => logic.CloseDialog(page, "m"),
+                () => logic.ShowDialogs(page, "it's", "line\n'x'", "info"),
             };
             forms[int.Parse(page.Request.QueryString["form"])]();
             return "";
@@ -122,6 +123,7 @@ namespace Tests
                 "showalert('m','T','success')", "showalert('m','T','error')", "showalert('m','  信息提示  ','question')",
                 "showalert('m','  信息提示  ','warn')", "showalert('m','  信息提示  ','success')", "showalert('m','  错误信息提示  ','error')",
                 "showalertkq('m','  信息提示  ','success')", "Close_dialog();",
+                "showalert('line\\n\\u0027x\\u0027','it\\u0027s','info')",
             };
             for (int i = 0; i < scripts.Length; i++)
             {

@@ -427,12 +427,12 @@ namespace GARTALIN
 
         private void SetDialog(Page p, string tips, string message, string Types)
         {
-            p.ClientScript.RegisterStartupScript(p.GetType(), "message", string.Format("<script type='text/javascript'>showalert('{0}','{1}','{2}');</script>", message, tips, Types));
+            p.ClientScript.RegisterStartupScript(p.GetType(), "message", string.Format("<script type='text/javascript'>showalert('{0}','{1}','{2}');</script>", HttpUtility.JavaScriptStringEncode(message), HttpUtility.JavaScriptStringEncode(tips), HttpUtility.JavaScriptStringEncode(Types)));
 
         }
         private void SetDialogkq(Page p, string tips, string message, string Types)
         {
-            p.ClientScript.RegisterStartupScript(p.GetType(), "message", string.Format("<script type='text/javascript'>showalertkq('{0}','{1}','{2}');</script>", message, tips, Types));
+            p.ClientScript.RegisterStartupScript(p.GetType(), "message", string.Format("<script type='text/javascript'>showalertkq('{0}','{1}','{2}');</script>", HttpUtility.JavaScriptStringEncode(message), HttpUtility.JavaScriptStringEncode(tips), HttpUtility.JavaScriptStringEncode(Types)));
 
         }
 
@@ -466,10 +466,10 @@ namespace GARTALIN
                 return ToJsons(dt, RowCount, RowCount2, ColCount, ColCount2, jsons);
             }
             jsons.Append("{");
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < 2 && i < ColCount; i++)
             {
                 jsons.AppendFormat("{0}:\"暂无数据\"", dt.Columns[i].ColumnName.ToLower());
-                if (i < 1)
+                if (i < 1 && i < ColCount2)
                 {
                     jsons.Append(",");
                 }
@@ -492,10 +492,10 @@ namespace GARTALIN
                 return ToJsons(dt, RowCount, RowCount2, ColCount, ColCount2, jsons, sort);
             }
             jsons.Append("{");
-            for (int i = 0; i < 2; i++)
+            for (int i = 0; i < 2 && i < ColCount; i++)
             {
                 jsons.AppendFormat("{0}:\"暂无数据\"", dt.Columns[i].ColumnName.ToLower());
-                if (i < 1)
+                if (i < 1 && i < ColCount2)
                 {
                     jsons.Append(",");
                 }
@@ -785,7 +785,7 @@ namespace GARTALIN
                 {
                     jsons.Append("{}");
                 }
-                jsons.Append("],\"DataTotal\":\"" + 1 + "\"}");
+                jsons.Append("],\"DataTotal\":\"" + RowCount + "\"}");
                 strJson = jsons.ToString();
             }
             return strJson;
@@ -821,7 +821,7 @@ namespace GARTALIN
                 dr = dt.Rows[i];
                 for (int j = 0; j < ColCount; j++)
                 {
-                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], dr[j].ToString().Replace("\r", "").Replace("\n", "").Replace("\\", "/").Replace("\t", "\\t"));
+                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], dr[j].ToString().Replace("\r", "").Replace("\n", "").Replace("\\", "/").Replace("\t", "\\t").Replace("\"", "\\u0022"));
                     if (j < ColCount2)
                     {
                         jsons.Append(",");
@@ -864,7 +864,7 @@ namespace GARTALIN
                 dr = dt.Rows[i];
                 for (int j = 0; j < ColCount; j++)
                 {
-                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], dr[j].ToString().Replace("\r", "").Replace("\n", ""));
+                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], dr[j].ToString().Replace("\r", "").Replace("\n", "").Replace("\\", "\\\\").Replace("\"", "\\u0022"));
                     if (j < ColCount2)
                     {
                         jsons.Append(",");
@@ -894,7 +894,7 @@ namespace GARTALIN
                 dr = dt.Rows[i];
                 for (int j = 0; j < ColCount; j++)
                 {
-                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], dr[j].ToString().Replace("\r", "").Replace("\n", ""));
+                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], dr[j].ToString().Replace("\r", "").Replace("\n", "").Replace("\\", "\\\\").Replace("\"", "\\u0022"));
                     if (j < ColCount2)
                     {
                         jsons.Append(",");
@@ -945,7 +945,7 @@ namespace GARTALIN
                 dr = dt.Rows[i];
                 for (int j = 0; j < ColCount; j++)
                 {
-                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], dr[j].ToString().Replace("\r", "").Replace("\n", ""));
+                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], dr[j].ToString().Replace("\r", "").Replace("\n", "").Replace("\\", "\\\\").Replace("\"", "\\u0022"));
                     if (j < ColCount2)
                     {
                         jsons.Append(",");
@@ -1015,7 +1015,7 @@ namespace GARTALIN
                 dr = dt.Rows[i];
                 for (int j = 0; j < ColCount; j++)
                 {
-                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], dr[j].ToString().Replace("\r", "").Replace("\n", ""));
+                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], dr[j].ToString().Replace("\r", "").Replace("\n", "").Replace("\\", "\\\\").Replace("\"", "\\u0022"));
                     jsons.Append(",");
                 }
 
@@ -1026,7 +1026,7 @@ namespace GARTALIN
                     dr = dtsub.Rows[k];
                     for (int j = 0; j < ColCountsub; j++)
                     {
-                        jsons.AppendFormat("\"{0}\":\"{1}\"", list2[j], dr[j].ToString().Replace("\r", "").Replace("\n", ""));
+                        jsons.AppendFormat("\"{0}\":\"{1}\"", list2[j], dr[j].ToString().Replace("\r", "").Replace("\n", "").Replace("\\", "\\\\").Replace("\"", "\\u0022"));
                         if (j < ColCount2sub)
                         {
                             jsons.Append(",");
