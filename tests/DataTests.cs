@@ -79,6 +79,11 @@ namespace Tests
             Assert.Equal(new[] { "c", "b", "a" }, Column(logic.GetDataTable(sql, "man_id desc"), "man_id"));
             Assert.True(logic.Exists("select count(*) from U_RS_BASICINFO where department_code='" + unit + "'"));
             Assert.False(logic.Exists("select count(*) from U_RS_BASICINFO where department_code='none'"));
+            string bound = sql.Replace("'" + unit + "'", "@unit");
+            Assert.Equal(3, logic.GetDataSet(bound, Param("@unit", unit)).Tables["RHYDS"].Rows.Count);
+            Assert.Equal(3, logic.GetDataTable(bound, Param("@unit", unit)).Rows.Count);
+            Assert.Equal(new[] { "a", "b", "c" }, Column(logic.GetDataTable(bound, Param("@unit", unit), "man_id asc"), "man_id"));
+            Assert.True(logic.Exists("select count(*) from U_RS_BASICINFO where department_code=@unit", Param("@unit", unit)));
         }
 
         [Fact]

@@ -43,7 +43,7 @@ namespace GARTALIN
                     {
                         DataSet ds = new DataSet();
 
-                        cmd.Parameters.AddRange(parameter);
+                        foreach (OracleParameter p in parameter) { cmd.Parameters.AddWithValue(p.ParameterName, p.Value); }
                         using (SqlDataAdapter da = new SqlDataAdapter(cmd))
                         {
                             da.Fill(ds, "RHSDS");
@@ -62,7 +62,7 @@ namespace GARTALIN
                     {
                         DataSet ds = new DataSet();
 
-                        cmd.Parameters.AddRange(parameter);
+                        foreach (OracleParameter p in parameter) { cmd.Parameters.AddWithValue(p.ParameterName, p.Value); }
                         using (MySql.Data.MySqlClient.MySqlDataAdapter da = new MySql.Data.MySqlClient.MySqlDataAdapter(cmd))
                         {
                             da.Fill(ds, "RHYDS");
@@ -176,7 +176,7 @@ namespace GARTALIN
                     {
                         DataSet ds = new DataSet();
 
-                        cmd.Parameters.AddRange(parameter);
+                        foreach (OracleParameter p in parameter) { cmd.Parameters.AddWithValue(p.ParameterName, p.Value); }
                         using (SqlDataAdapter da = new SqlDataAdapter(cmd))
                         {
                             da.Fill(ds, "RHSDS");
@@ -195,7 +195,7 @@ namespace GARTALIN
                     {
                         DataSet ds = new DataSet();
 
-                        cmd.Parameters.AddRange(parameter);
+                        foreach (OracleParameter p in parameter) { cmd.Parameters.AddWithValue(p.ParameterName, p.Value); }
                         using (MySql.Data.MySqlClient.MySqlDataAdapter da = new MySql.Data.MySqlClient.MySqlDataAdapter(cmd))
                         {
                             da.Fill(ds, "RHYDS");
@@ -306,7 +306,7 @@ namespace GARTALIN
                     {
                         DataSet ds = new DataSet();
 
-                        cmd.Parameters.AddRange(parameter);
+                        foreach (OracleParameter p in parameter) { cmd.Parameters.AddWithValue(p.ParameterName, p.Value); }
                         using (SqlDataAdapter da = new SqlDataAdapter(cmd))
                         {
                             da.Fill(ds, "RHSDS");
@@ -325,7 +325,7 @@ namespace GARTALIN
                     {
                         DataSet ds = new DataSet();
 
-                        cmd.Parameters.AddRange(parameter);
+                        foreach (OracleParameter p in parameter) { cmd.Parameters.AddWithValue(p.ParameterName, p.Value); }
                         using (MySql.Data.MySqlClient.MySqlDataAdapter da = new MySql.Data.MySqlClient.MySqlDataAdapter(cmd))
                         {
                             da.Fill(ds, "RHYDS");
@@ -472,7 +472,7 @@ namespace GARTALIN
                     {
                         DataSet ds = new DataSet();
 
-                        cmd.Parameters.AddRange(parameter);
+                        foreach (OracleParameter p in parameter) { cmd.Parameters.AddWithValue(p.ParameterName, p.Value); }
                         using (SqlDataAdapter da = new SqlDataAdapter(cmd))
                         {
                             da.Fill(ds, "RHSDS");
@@ -498,7 +498,7 @@ namespace GARTALIN
                     {
                         DataSet ds = new DataSet();
 
-                        cmd.Parameters.AddRange(parameter);
+                        foreach (OracleParameter p in parameter) { cmd.Parameters.AddWithValue(p.ParameterName, p.Value); }
                         using (MySql.Data.MySqlClient.MySqlDataAdapter da = new MySql.Data.MySqlClient.MySqlDataAdapter(cmd))
                         {
                             da.Fill(ds, "RHYDS");
