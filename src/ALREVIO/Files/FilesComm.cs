@@ -42,6 +42,7 @@ namespace ALREVIO.Files
                 }
                 catch
                 {
+                    rhBLL.ShowDialogs(page, "错误信息提示", "获取附件失败！", "error");
                 }
             }
             try
@@ -84,6 +85,7 @@ namespace ALREVIO.Files
                 }
                 catch
                 {
+                    rhBLL.ShowDialogs(page, "错误信息提示", "获取附件失败！", "error");
                 }
             }
             try
@@ -114,7 +116,12 @@ namespace ALREVIO.Files
         {
             string strSql = string.Format("select t.fileold,t.filenew,t.filepath from FILELIST t where t.id='{0}'", EscapeSql(hiddelfileid.Value));
             DataSet dsDownFile = rhBLL.GetDataSet(strSql);
-            
+            if (dsDownFile.Tables[0].Rows.Count == 0)
+            {
+                page.RegisterClientScriptBlock("", "<script>alert('文件已经不存在！');</script>");
+                return;
+            }
+
             string FileName = dsDownFile.Tables[0].Rows[0]["fileold"].ToString();
             FileInfo Fi = new FileInfo(page.Server.MapPath("~/Files/" + dsDownFile.Tables[0].Rows[0]["filepath"].ToString() + "/" + dsDownFile.Tables[0].Rows[0]["filenew"].ToString()));
 
