@@ -864,7 +864,7 @@ namespace GARTALIN
                 dr = dt.Rows[i];
                 for (int j = 0; j < ColCount; j++)
                 {
-                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], dr[j].ToString().Replace("\r", "").Replace("\n", "").Replace("\\", "\\\\").Replace("\"", "\\u0022"));
+                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], JsonValue(dr[j]));
                     if (j < ColCount2)
                     {
                         jsons.Append(",");
@@ -894,7 +894,7 @@ namespace GARTALIN
                 dr = dt.Rows[i];
                 for (int j = 0; j < ColCount; j++)
                 {
-                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], dr[j].ToString().Replace("\r", "").Replace("\n", "").Replace("\\", "\\\\").Replace("\"", "\\u0022"));
+                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], JsonValue(dr[j]));
                     if (j < ColCount2)
                     {
                         jsons.Append(",");
@@ -945,7 +945,7 @@ namespace GARTALIN
                 dr = dt.Rows[i];
                 for (int j = 0; j < ColCount; j++)
                 {
-                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], dr[j].ToString().Replace("\r", "").Replace("\n", "").Replace("\\", "\\\\").Replace("\"", "\\u0022"));
+                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], JsonValue(dr[j]));
                     if (j < ColCount2)
                     {
                         jsons.Append(",");
@@ -1015,7 +1015,7 @@ namespace GARTALIN
                 dr = dt.Rows[i];
                 for (int j = 0; j < ColCount; j++)
                 {
-                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], dr[j].ToString().Replace("\r", "").Replace("\n", "").Replace("\\", "\\\\").Replace("\"", "\\u0022"));
+                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], JsonValue(dr[j]));
                     jsons.Append(",");
                 }
 
@@ -1026,7 +1026,7 @@ namespace GARTALIN
                     dr = dtsub.Rows[k];
                     for (int j = 0; j < ColCountsub; j++)
                     {
-                        jsons.AppendFormat("\"{0}\":\"{1}\"", list2[j], dr[j].ToString().Replace("\r", "").Replace("\n", "").Replace("\\", "\\\\").Replace("\"", "\\u0022"));
+                        jsons.AppendFormat("\"{0}\":\"{1}\"", list2[j], JsonValue(dr[j]));
                         if (j < ColCount2sub)
                         {
                             jsons.Append(",");
@@ -1048,6 +1048,14 @@ namespace GARTALIN
             }
 
             return jsons.ToString();
+        }
+
+        /// <summary>
+        /// 单元格值写入Json字符串：去掉换行，转义反斜杠和双引号
+        /// </summary>
+        private static string JsonValue(object value)
+        {
+            return value.ToString().Replace("\r", "").Replace("\n", "").Replace("\\", "\\\\").Replace("\"", "\\u0022");
         }
 
         /// <summary>
