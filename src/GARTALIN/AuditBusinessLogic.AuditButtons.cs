@@ -20,7 +20,7 @@ namespace GARTALIN
             string Auditrange = auditrange.ToString();
 
             //查询当前进度
-            string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", SqlLiteral(barcode), auditrange, SqlLiteral(dc));
+            string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable newData = this.GetDataSets(sql).Tables[0];
             int order = 0;
             // MAX over no rows still gives one row holding DBNull, and DBNull.ToString() is "".
@@ -31,7 +31,7 @@ namespace GARTALIN
             }
 
             //获取审批流程（用审批环节的唯一值id表示审批流程）
-            sql = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", SqlLiteral(dc), auditrange);
+            sql = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             newData = this.GetDataSets(sql).Tables[0];
             if (newData.Rows.Count > 0)
             {
@@ -41,7 +41,7 @@ namespace GARTALIN
                 // The next order is the smallest enabled ITEMORDER at or above order+1, so
                 // disabled steps are skipped. Example: order 2 with steps 3 disabled and 4 enabled
                 // gives next = 4.
-                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextodrer, SqlLiteral(dc), newData.Rows[0]["id"].ToString());
+                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextodrer, EscapeSql(dc), newData.Rows[0]["id"].ToString());
                 DataTable otherData = this.GetDataSets(sql).Tables[0];
                 int next = 0;
                 // When no enabled step remains, MIN returns DBNull and next stays 0. The following
@@ -108,7 +108,7 @@ namespace GARTALIN
             string Auditrange = auditrange.ToString();
 
             //查询当前进度
-            string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", SqlLiteral(barcode), auditrange, SqlLiteral(dc));
+            string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable newData = this.GetDataSets(sql).Tables[0];
             int order = 0;
             if (newData.Rows.Count >= 1 && newData.Rows[0][0].ToString() != "")
@@ -117,14 +117,14 @@ namespace GARTALIN
             }
 
             //获取审批流程（用审批环节的唯一值id表示审批流程）
-            sql = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", SqlLiteral(dc), auditrange);
+            sql = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             newData = this.GetDataSets(sql).Tables[0];
             if (newData.Rows.Count > 0)
             {
 
                 //获取下一属性（下一审批环节）
                 int nextodrer = order + 1;
-                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextodrer, SqlLiteral(dc), newData.Rows[0]["id"].ToString());
+                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextodrer, EscapeSql(dc), newData.Rows[0]["id"].ToString());
                 DataTable otherData = this.GetDataSets(sql).Tables[0];
                 int next = 0;
                 if (otherData.Rows.Count >= 1 && otherData.Rows[0][0].ToString() != "")
@@ -158,7 +158,7 @@ namespace GARTALIN
                             // applicant (manid) under this step's flowrole. A non-empty result
                             // takes precedence over the department-hierarchy check in the else
                             // branch.
-                            sql1 = string.Format("select GetOtherSHRByUserid('{0}','{1}') from dual", SqlLiteral(manid), flowName);
+                            sql1 = string.Format("select GetOtherSHRByUserid('{0}','{1}') from dual", EscapeSql(manid), flowName);
                             otherData1 = this.GetDataSets(sql1).Tables[0];
                             if (otherData1.Rows.Count > 0 && !string.IsNullOrEmpty(otherData1.Rows[0][0].ToString()))
                             {
@@ -169,7 +169,7 @@ namespace GARTALIN
                                 {
                                     // This query only confirms that the user exists in
                                     // U_RS_BASICINFO.
-                                    sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}'", SqlLiteral(userid));
+                                    sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}'", EscapeSql(userid));
                                     otherData1 = this.GetDataSets(sql1).Tables[0];
                                     if (otherData1.Rows.Count > 0)
                                     {
@@ -185,7 +185,7 @@ namespace GARTALIN
                                 // up through dept_classno parents. The user qualifies if they
                                 // belong to any department on that path, and the first match ends
                                 // the loop.
-                                sql1 = string.Format("SELECT department_code,dept_classno FROM U_RS_DEPARTMENT START WITH department_code ='{0}' CONNECT BY PRIOR  dept_classno=department_code", SqlLiteral(shbmId));
+                                sql1 = string.Format("SELECT department_code,dept_classno FROM U_RS_DEPARTMENT START WITH department_code ='{0}' CONNECT BY PRIOR  dept_classno=department_code", EscapeSql(shbmId));
                                 DataTable deptdat = this.GetDataSets(sql1).Tables[0];
                                 if (deptdat.Rows.Count > 0)
                                 {
@@ -193,7 +193,7 @@ namespace GARTALIN
                                     {
                                         sql2 = deptdat.Rows[i]["department_code"].ToString();
 
-                                        sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", SqlLiteral(userid), sql2);
+                                        sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", EscapeSql(userid), sql2);
                                         otherData1 = this.GetDataSets(sql1).Tables[0];
                                         if (otherData1.Rows.Count > 0)
                                         {
@@ -214,7 +214,7 @@ namespace GARTALIN
                             // list check already passed.
                             if (newData.Rows[0]["flowrole"].ToString() == "厂领导审批")
                             {
-                                sql1 = string.Format("select GetSHRByFlow('{0}','{1}') from dual", SqlLiteral(manid), newData.Rows[0]["flowrole"].ToString());
+                                sql1 = string.Format("select GetSHRByFlow('{0}','{1}') from dual", EscapeSql(manid), newData.Rows[0]["flowrole"].ToString());
                                 DataTable shrDate = this.GetDataSets(sql1).Tables[0];
                                 if (shrDate.Rows.Count > 0)
                                 {
@@ -268,7 +268,7 @@ namespace GARTALIN
             string Auditrange = auditrange.ToString();
 
             //查询当前进度
-            string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", SqlLiteral(barcode), auditrange, SqlLiteral(dc));
+            string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable newData = this.GetDataSets(sql).Tables[0];
             int order = 0;
             if (newData.Rows.Count >= 1 && newData.Rows[0][0].ToString() != "")
@@ -277,14 +277,14 @@ namespace GARTALIN
             }
 
             //获取审批流程（用审批环节的唯一值id表示审批流程）
-            sql = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", SqlLiteral(dc), auditrange);
+            sql = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             newData = this.GetDataSets(sql).Tables[0];
             if (newData.Rows.Count > 0)
             {
 
                 //获取下一属性（下一审批环节）
                 int nextodrer = order + 1;
-                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextodrer, SqlLiteral(dc), newData.Rows[0]["id"].ToString());
+                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextodrer, EscapeSql(dc), newData.Rows[0]["id"].ToString());
                 DataTable otherData = this.GetDataSets(sql).Tables[0];
                 int next = 0;
                 if (otherData.Rows.Count >= 1 && otherData.Rows[0][0].ToString() != "")
@@ -312,14 +312,14 @@ namespace GARTALIN
                             #region
                             string dptCode = "";
                             string flowName = newData.Rows[0]["flowrole"].ToString();
-                            sql1 = string.Format("select GetOtherSHRByUserid('{0}','{1}') from dual", SqlLiteral(manid), flowName);
+                            sql1 = string.Format("select GetOtherSHRByUserid('{0}','{1}') from dual", EscapeSql(manid), flowName);
                             otherData1 = this.GetDataSets(sql1).Tables[0];
                             if (otherData1.Rows.Count > 0 && !string.IsNullOrEmpty(otherData1.Rows[0][0].ToString()))
                             {
                                 string manId = otherData1.Rows[0][0].ToString();
                                 if (ListContainsId(manId, userid))
                                 {
-                                    sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}'", SqlLiteral(userid));
+                                    sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}'", EscapeSql(userid));
                                     otherData1 = this.GetDataSets(sql1).Tables[0];
                                     if (otherData1.Rows.Count > 0)
                                     {
@@ -333,7 +333,7 @@ namespace GARTALIN
                             {
                                 // This query reuses sql rather than sql1. sql is not read again
                                 // afterwards, so nothing later depends on that choice.
-                                sql = string.Format("SELECT department_code,dept_classno FROM U_RS_DEPARTMENT START WITH department_code ='{0}' CONNECT BY PRIOR  dept_classno=department_code", SqlLiteral(shbmId));
+                                sql = string.Format("SELECT department_code,dept_classno FROM U_RS_DEPARTMENT START WITH department_code ='{0}' CONNECT BY PRIOR  dept_classno=department_code", EscapeSql(shbmId));
                                 DataTable deptdat = this.GetDataSets(sql).Tables[0];
                                 if (deptdat.Rows.Count > 0)
                                 {
@@ -341,7 +341,7 @@ namespace GARTALIN
                                     {
                                         dptCode = deptdat.Rows[i]["department_code"].ToString();
 
-                                        sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", SqlLiteral(userid), dptCode);
+                                        sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", EscapeSql(userid), dptCode);
                                         otherData1 = this.GetDataSets(sql1).Tables[0];
                                         if (otherData1.Rows.Count > 0)
                                         {
@@ -374,7 +374,7 @@ namespace GARTALIN
                             else
                             {
                                 //具备权限
-                                sql1 = string.Format("select man_id from   U_RS_BASICINFO  where man_id='{0}'", SqlLiteral(userid));
+                                sql1 = string.Format("select man_id from   U_RS_BASICINFO  where man_id='{0}'", EscapeSql(userid));
                                 DataTable manidTable = this.GetDataSets(sql1).Tables[0];
                                 if (manidTable.Rows.Count > 0)
                                 {
@@ -421,7 +421,7 @@ namespace GARTALIN
             string Auditrange = auditrange.ToString();
 
             //查询当前进度
-            string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", SqlLiteral(barcode), auditrange, SqlLiteral(dc));
+            string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable newData = this.GetDataSets(sql).Tables[0];
             int order = 0;
             if (newData.Rows.Count >= 1 && newData.Rows[0][0].ToString() != "")
@@ -430,14 +430,14 @@ namespace GARTALIN
             }
 
             //获取审批流程（用审批环节的唯一值id表示审批流程）
-            sql = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", SqlLiteral(dc), auditrange);
+            sql = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             newData = this.GetDataSets(sql).Tables[0];
             if (newData.Rows.Count > 0)
             {
 
                 //获取下一属性（下一审批环节）
                 int nextodrer = order + 1;
-                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextodrer, SqlLiteral(dc), newData.Rows[0]["id"].ToString());
+                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextodrer, EscapeSql(dc), newData.Rows[0]["id"].ToString());
                 DataTable otherData = this.GetDataSets(sql).Tables[0];
                 int next = 0;
                 if (otherData.Rows.Count >= 1 && otherData.Rows[0][0].ToString() != "")
@@ -463,14 +463,14 @@ namespace GARTALIN
                         {
                             string sql2 = "";
                             string flowName = newData.Rows[0]["flowrole"].ToString();
-                            sql1 = string.Format("select GetOtherSHRByUserid('{0}','{1}') from dual", SqlLiteral(manid), flowName);
+                            sql1 = string.Format("select GetOtherSHRByUserid('{0}','{1}') from dual", EscapeSql(manid), flowName);
                             otherData1 = this.GetDataSets(sql1).Tables[0];
                             if (otherData1.Rows.Count > 0 && !string.IsNullOrEmpty(otherData1.Rows[0][0].ToString()))
                             {
                                 string manId = otherData1.Rows[0][0].ToString();
                                 if (ListContainsId(manId, userid))
                                 {
-                                    sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}'", SqlLiteral(userid));
+                                    sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}'", EscapeSql(userid));
                                     otherData1 = this.GetDataSets(sql1).Tables[0];
                                     if (otherData1.Rows.Count > 0)
                                     {
@@ -492,7 +492,7 @@ namespace GARTALIN
                                 {
                                     deptIdSt.AppendFormat("'{0}',", id);
                                 }
-                                sql1 = new StringBuilder().AppendFormat("SELECT department_code,dept_classno FROM U_RS_DEPARTMENT START WITH department_code ='{0}' CONNECT BY PRIOR  dept_classno=department_code", SqlLiteral(shbmId)).ToString();
+                                sql1 = new StringBuilder().AppendFormat("SELECT department_code,dept_classno FROM U_RS_DEPARTMENT START WITH department_code ='{0}' CONNECT BY PRIOR  dept_classno=department_code", EscapeSql(shbmId)).ToString();
                                 DataTable deptdat = this.GetDataSets(sql1).Tables[0];
                                 if (deptdat.Rows.Count > 0)
                                 {
@@ -517,7 +517,7 @@ namespace GARTALIN
                                             {
                                                 break;
                                             }
-                                            sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", SqlLiteral(userid), sql2);
+                                            sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", EscapeSql(userid), sql2);
                                             otherData1 = this.GetDataSets(sql1).Tables[0];
                                             if (otherData1.Rows.Count > 0)
                                             {
@@ -534,7 +534,7 @@ namespace GARTALIN
                                         
                                         // Reached only when this department has no listed
                                         // approvers. Then any member of the department qualifies.
-                                        sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", SqlLiteral(userid), sql2);
+                                        sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", EscapeSql(userid), sql2);
                                         otherData1 = this.GetDataSets(sql1).Tables[0];
                                         if (otherData1.Rows.Count > 0)
                                         {
@@ -552,7 +552,7 @@ namespace GARTALIN
                             #region
                             if (newData.Rows[0]["flowrole"].ToString() == "厂领导审批")
                             {
-                                sql1 = string.Format("select GetSHRByFlow('{0}','{1}') from dual", SqlLiteral(manid), newData.Rows[0]["flowrole"].ToString());
+                                sql1 = string.Format("select GetSHRByFlow('{0}','{1}') from dual", EscapeSql(manid), newData.Rows[0]["flowrole"].ToString());
                                 DataTable shrDate = this.GetDataSets(sql1).Tables[0];
                                 if (shrDate.Rows.Count > 0)
                                 {
@@ -611,7 +611,7 @@ namespace GARTALIN
             string Auditrange = auditrange.ToString();
 
             //查询当前进度
-            string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", SqlLiteral(barcode), auditrange, SqlLiteral(dc));
+            string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable newData = this.GetDataSets(sql).Tables[0];
             int order = 0;
             if (newData.Rows.Count >= 1 && newData.Rows[0][0].ToString() != "")
@@ -620,14 +620,14 @@ namespace GARTALIN
             }
 
             //获取审批流程（用审批环节的唯一值id表示审批流程）
-            sql = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", SqlLiteral(dc), auditrange);
+            sql = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             newData = this.GetDataSets(sql).Tables[0];
             if (newData.Rows.Count > 0)
             {
 
                 //获取下一属性（下一审批环节）
                 int nextodrer = order + 1;
-                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextodrer, SqlLiteral(dc), newData.Rows[0]["id"].ToString());
+                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextodrer, EscapeSql(dc), newData.Rows[0]["id"].ToString());
                 DataTable otherData = this.GetDataSets(sql).Tables[0];
                 int next = 0;
                 if (otherData.Rows.Count >= 1 && otherData.Rows[0][0].ToString() != "")
@@ -666,7 +666,7 @@ namespace GARTALIN
                             if (next == 1)
                             {
                                 //科室审批人
-                                strTemp.AppendFormat("SELECT department_code,dept_classno FROM U_RS_DEPARTMENT START WITH department_code ='{0}' CONNECT BY PRIOR  dept_classno=department_code", SqlLiteral(shbmId));
+                                strTemp.AppendFormat("SELECT department_code,dept_classno FROM U_RS_DEPARTMENT START WITH department_code ='{0}' CONNECT BY PRIOR  dept_classno=department_code", EscapeSql(shbmId));
                                 // strTemp is shared by the three order blocks. Only one of them
                                 // runs for a given next, so each query starts from an empty
                                 // builder.
@@ -692,7 +692,7 @@ namespace GARTALIN
                                                 break;
                                             }
                                             //符合审核人员
-                                            sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", SqlLiteral(userid), sql2);
+                                            sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", EscapeSql(userid), sql2);
                                             otherData1 = this.GetDataSets(sql1).Tables[0];
                                             if (otherData1.Rows.Count > 0)
                                             {
@@ -703,7 +703,7 @@ namespace GARTALIN
                                             }
                                             continue;
                                         }
-                                        sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", SqlLiteral(userid), sql2);
+                                        sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", EscapeSql(userid), sql2);
                                         otherData1 = this.GetDataSets(sql1).Tables[0];
                                         if (otherData1.Rows.Count > 0)
                                         {
@@ -720,7 +720,7 @@ namespace GARTALIN
                                 // strTemp is still empty here because the order 1 block did not
                                 // run. The user must be named in the nameid of the row for org
                                 // shghzzbm with dnzwid '1004', and only the first row is checked.
-                                strTemp.AppendFormat("select nameid from UN_GHZW_VALUE t  where dzzid='{0}' and dnzwid='1004'", SqlLiteral(shghzzbm));
+                                strTemp.AppendFormat("select nameid from UN_GHZW_VALUE t  where dzzid='{0}' and dnzwid='1004'", EscapeSql(shghzzbm));
                                 DataTable shghDate = this.GetDataSets(strTemp.ToString()).Tables[0];
                                 if (shghDate.Rows.Count > 0 && ListContainsId(shghDate.Rows[0]["nameid"].ToString(), userid))
                                 {
@@ -733,7 +733,7 @@ namespace GARTALIN
                             {
                                 // Same pattern as order 2, using org shdzzbm and dnzwid '23001' in
                                 // DJGL_DNZW_VALUE.
-                                strTemp.AppendFormat("select nameid from DJGL_DNZW_VALUE t  where dzzid='{0}' and dnzwid='23001'", SqlLiteral(shdzzbm));
+                                strTemp.AppendFormat("select nameid from DJGL_DNZW_VALUE t  where dzzid='{0}' and dnzwid='23001'", EscapeSql(shdzzbm));
                                 DataTable shghDate = this.GetDataSets(strTemp.ToString()).Tables[0];
                                 if (shghDate.Rows.Count > 0 && ListContainsId(shghDate.Rows[0]["nameid"].ToString(), userid))
                                 {
@@ -761,15 +761,6 @@ namespace GARTALIN
             aduitBtn.Attributes.Add("barcode", barcode);
             aduitBtn.Attributes.Add("manid", manid);
             aduitBtn.Attributes.Add("departmentid", shbmId);
-        }
-
-        /// <summary>
-        /// Doubles single quotes so a value can sit inside a '...' SQL literal. null passes through
-        /// and string.Format renders it as empty.
-        /// </summary>
-        private static string SqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
         }
 
         /// <summary>

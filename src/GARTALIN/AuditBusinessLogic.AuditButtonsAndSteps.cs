@@ -32,7 +32,7 @@ namespace GARTALIN
             // The highest ITEMORDER among records with states=1 for this record, level and unit is
             // taken as the last completed step. MAX returns one row holding NULL when nothing is
             // recorded yet, so the empty-string check keeps intNumi at 0.
-            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
             int intNumi = 0;
@@ -44,7 +44,7 @@ namespace GARTALIN
             }
 
 
-            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSqlLiteral(dc), auditrange);
+            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             dtIno = GetDataSets(strParms).Tables[0];
             if (dtIno.Rows.Count > 0)
             {
@@ -54,7 +54,7 @@ namespace GARTALIN
                 // MIN over ITEMORDER >= next with isusing=1 skips disabled steps. For example,
                 // with step 2 completed, step 3 disabled and step 4 in use, TempstepNum is 3 and
                 // the result is 4.
-                string strTemp = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", TempstepNum, EscapeSqlLiteral(dc), dtIno.Rows[0]["id"].ToString());
+                string strTemp = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", TempstepNum, EscapeSql(dc), dtIno.Rows[0]["id"].ToString());
                 DataTable dtTTemp = GetDataSets(strTemp).Tables[0];
                 int TemsetpNum = 0;
                 // If no active step lies at or above TempstepNum, MIN returns NULL and TemsetpNum
@@ -87,7 +87,7 @@ namespace GARTALIN
                         // denied.
                         if (dtI.Rows[0]["ISSHBM"].ToString() == "1")
                         {
-                            stb.AppendFormat("select nameid from DJGL_DNZW_VALUE t  where dzzid='{0}' and dnzwid='23001'", EscapeSqlLiteral(shdzzbm));
+                            stb.AppendFormat("select nameid from DJGL_DNZW_VALUE t  where dzzid='{0}' and dnzwid='23001'", EscapeSql(shdzzbm));
 
                             DataTable dtUserMan = GetDataSets(stb.ToString()).Tables[0];
                             // The reviewer must be named in the nameid of the first row returned for
@@ -147,7 +147,7 @@ namespace GARTALIN
             string range = auditrange.ToString();
             // The same step resolution as in ConfigureAuditButtonWithDzzCheck is used: last
             // completed order from AUDITRECORD, then the next active order at or above it + 1.
-            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
             int intNumi = 0;
@@ -157,13 +157,13 @@ namespace GARTALIN
             }
 
 
-            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSqlLiteral(dc), auditrange);
+            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             dtIno = GetDataSets(strParms).Tables[0];
             if (dtIno.Rows.Count > 0)
             {
                 int TempstepNum = intNumi + 1;
 
-                string strTemp = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", TempstepNum, EscapeSqlLiteral(dc), dtIno.Rows[0]["id"].ToString());
+                string strTemp = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", TempstepNum, EscapeSql(dc), dtIno.Rows[0]["id"].ToString());
                 DataTable dtTTemp = GetDataSets(strTemp).Tables[0];
                 int TemsetpNum = 0;
                 if (dtTTemp.Rows.Count >= 1 && dtTTemp.Rows[0][0].ToString() != "")
@@ -191,26 +191,26 @@ namespace GARTALIN
                         // dnzwid 1004 in UN_GHZW_VALUE.
                         if (TemsetpNum == 1)
                         {
-                            stb.AppendFormat("select g.account_name id,u.account_fullusername name from u_account_group g  left join u_account u on u.account_name=g.account_name where g.group_name='{0}' and g.account_units='{1}' and  g.account_name in(select nameid id  from UN_GHZW_VALUE t  where dzzid='{2}' and dnzwid='1004')", EscapeSqlLiteral(flowrole), EscapeSqlLiteral(dc), EscapeSqlLiteral(dzzid));
+                            stb.AppendFormat("select g.account_name id,u.account_fullusername name from u_account_group g  left join u_account u on u.account_name=g.account_name where g.group_name='{0}' and g.account_units='{1}' and  g.account_name in(select nameid id  from UN_GHZW_VALUE t  where dzzid='{2}' and dnzwid='1004')", EscapeSql(flowrole), EscapeSql(dc), EscapeSql(dzzid));
                             dtUserGroup = GetDataSets(stb.ToString()).Tables[0];
                         }
                         // Steps 2 and 3 use the same query, covering all group members of the
                         // unit.
                         if (TemsetpNum == 2)
                         {
-                            stb.AppendFormat("select g.account_name id,u.account_fullusername name from u_account_group g   left join u_account u on u.account_name=g.account_name where g.account_units='{0}' and g.group_name='{1}'", EscapeSqlLiteral(dc), EscapeSqlLiteral(flowrole));
+                            stb.AppendFormat("select g.account_name id,u.account_fullusername name from u_account_group g   left join u_account u on u.account_name=g.account_name where g.account_units='{0}' and g.group_name='{1}'", EscapeSql(dc), EscapeSql(flowrole));
                             dtUserGroup = GetDataSets(stb.ToString()).Tables[0];
                         }
                         if (TemsetpNum == 3)
                         {
-                            stb.AppendFormat("select g.account_name id,u.account_fullusername name from u_account_group g   left join u_account u on u.account_name=g.account_name where g.account_units='{0}' and g.group_name='{1}'", EscapeSqlLiteral(dc), EscapeSqlLiteral(flowrole));
+                            stb.AppendFormat("select g.account_name id,u.account_fullusername name from u_account_group g   left join u_account u on u.account_name=g.account_name where g.account_units='{0}' and g.group_name='{1}'", EscapeSql(dc), EscapeSql(flowrole));
                             dtUserGroup = GetDataSets(stb.ToString()).Tables[0];
                         }
 
                         // For any step number other than 1, 2 or 3, dtUserGroup stays an empty
                         // table, so this check fails and the button stays denied. The doubled
                         // quote also works as escaping inside a DataTable.Select filter literal.
-                        if (dtUserGroup.Select("id='" + EscapeSqlLiteral(userid) + "'").Length > 0)
+                        if (dtUserGroup.Select("id='" + EscapeSql(userid) + "'").Length > 0)
                         {
                             aduitBtn.Enabled = true;
                             aduitBtn.Text = dtI.Rows[0]["ItemName"].ToString();
@@ -251,7 +251,7 @@ namespace GARTALIN
         {
             string itemid = "";
             string range = auditrange.ToString();
-            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
             int intNumi = 0;
@@ -261,13 +261,13 @@ namespace GARTALIN
             }
 
 
-            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSqlLiteral(dc), auditrange);
+            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             dtIno = GetDataSets(strParms).Tables[0];
             if (dtIno.Rows.Count > 0)
             {
                 int TempstepNum = intNumi + 1;
 
-                string strTemp = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", TempstepNum, EscapeSqlLiteral(dc), dtIno.Rows[0]["id"].ToString());
+                string strTemp = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", TempstepNum, EscapeSql(dc), dtIno.Rows[0]["id"].ToString());
                 DataTable dtTTemp = GetDataSets(strTemp).Tables[0];
                 int TemsetpNum = 0;
                 if (dtTTemp.Rows.Count >= 1 && dtTTemp.Rows[0][0].ToString() != "")
@@ -284,7 +284,7 @@ namespace GARTALIN
                     if (ListContainsId(dtI.Rows[0]["AUDITITEMMAN"].ToString(), userid) || ListContainsId(dtI.Rows[0]["D_AUDITITEMMAN"].ToString(), userid))
                     {
 
-                        string str3 = string.Format("select man_id from   U_RS_BASICINFO  where man_id='{1}'", shbmId, EscapeSqlLiteral(userid));
+                        string str3 = string.Format("select man_id from   U_RS_BASICINFO  where man_id='{1}'", shbmId, EscapeSql(userid));
                         DataTable ttable = GetDataSets(str3).Tables[0];
                         // The denied label is set in both else branches, not up front, because
                         // this method does not pre-disable the button.
@@ -339,7 +339,7 @@ namespace GARTALIN
         {
             string itemid = "";
             string range = auditrange.ToString();
-            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
             int intNumi = 0;
@@ -349,7 +349,7 @@ namespace GARTALIN
             }
 
 
-            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSqlLiteral(dc), auditrange);
+            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             dtIno = GetDataSets(strParms).Tables[0];
 
             // The step list is built as a bracketed sequence. Each appended entry ends with a
@@ -362,7 +362,7 @@ namespace GARTALIN
             {
                 int TempstepNum = intNumi + 1;
 
-                string strTemp = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", TempstepNum, EscapeSqlLiteral(dc), dtIno.Rows[0]["id"].ToString());
+                string strTemp = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", TempstepNum, EscapeSql(dc), dtIno.Rows[0]["id"].ToString());
                 DataTable dtTTemp = GetDataSets(strTemp).Tables[0];
                 int TemsetpNum = 0;
                 if (dtTTemp.Rows.Count >= 1 && dtTTemp.Rows[0][0].ToString() != "")
@@ -425,7 +425,7 @@ namespace GARTALIN
         public void AuditsSteps(string dc, string barcode, int auditrange, HiddenField hidStepSHList, HiddenField hidStepSHcurrent)
         {
 
-            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
             int intNumi = 0;
@@ -435,7 +435,7 @@ namespace GARTALIN
             }
 
 
-            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSqlLiteral(dc), auditrange);
+            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             dtIno = GetDataSets(strParms).Tables[0];
 
             StringBuilder stepsh = new StringBuilder();
@@ -466,7 +466,7 @@ namespace GARTALIN
         public void AuditsSteps(string dc, string barcode, int auditrange, HiddenField hidStepSHList, HiddenField hidStepSHcurrent, string shbmid, string manid)
         {
 
-            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
             int intNumi = 0;
@@ -476,7 +476,7 @@ namespace GARTALIN
             }
 
 
-            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSqlLiteral(dc), auditrange);
+            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             dtIno = GetDataSets(strParms).Tables[0];
 
             StringBuilder stepsh = new StringBuilder();
@@ -506,7 +506,7 @@ namespace GARTALIN
         public void AuditsStepsMeet(string dc, string barcode, int auditrange, HiddenField hidStepSHList, HiddenField hidStepSHcurrent, string shbmid, string shr, string manid)
         {
 
-            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
             int intNumi = 0;
@@ -516,7 +516,7 @@ namespace GARTALIN
             }
 
 
-            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSqlLiteral(dc), auditrange);
+            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             dtIno = GetDataSets(strParms).Tables[0];
 
             StringBuilder stepsh = new StringBuilder();
@@ -546,7 +546,7 @@ namespace GARTALIN
         public void AuditsStepsByKQ(string dc, string barcode, int auditrange, HiddenField hidStepSHList, HiddenField hidStepSHcurrent, string shbmid, string manid)
         {
 
-            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
             int intNumi = 0;
@@ -556,7 +556,7 @@ namespace GARTALIN
             }
 
 
-            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSqlLiteral(dc), auditrange);
+            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             dtIno = GetDataSets(strParms).Tables[0];
 
             StringBuilder stepsh = new StringBuilder();
@@ -586,7 +586,7 @@ namespace GARTALIN
         public void AuditsStepsByPYPX(string dc, string barcode, int auditrange, HiddenField hidStepSHList, HiddenField hidStepSHcurrent, string shbmid, string shghzzbm, string shdzzbm, string manid)
         {
 
-            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
             int intNumi = 0;
@@ -596,7 +596,7 @@ namespace GARTALIN
             }
 
 
-            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSqlLiteral(dc), auditrange);
+            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             dtIno = GetDataSets(strParms).Tables[0];
 
             StringBuilder stepsh = new StringBuilder();
@@ -630,7 +630,7 @@ namespace GARTALIN
         public void LoadAuditStepsByPartyRecord(string dc, string barcode, int auditrange, HiddenField hidStepSHList, HiddenField hidStepSHcurrent, string shbmid, string shghzzbm, string shdzzbm, string manid)
         {
 
-            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
             int intNumi = 0;
@@ -640,7 +640,7 @@ namespace GARTALIN
             }
 
 
-            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSqlLiteral(dc), auditrange);
+            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             dtIno = GetDataSets(strParms).Tables[0];
 
             StringBuilder stepsh = new StringBuilder();
@@ -667,7 +667,7 @@ namespace GARTALIN
         public void AuditsStepsByKNBF(string dc, string barcode, int auditrange, HiddenField hidStepSHList, HiddenField hidStepSHcurrent, string dzzid)
         {
 
-            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
             int intNumi = 0;
@@ -677,7 +677,7 @@ namespace GARTALIN
             }
 
 
-            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSqlLiteral(dc), auditrange);
+            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             dtIno = GetDataSets(strParms).Tables[0];
 
             StringBuilder stepsh = new StringBuilder();
@@ -706,7 +706,7 @@ namespace GARTALIN
         public void AuditsStepsByTravel(string dc, string barcode, int auditrange, HiddenField hidStepSHList, HiddenField hidStepSHcurrent, string shbmid, string manid)
         {
 
-            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
             int intNumi = 0;
@@ -716,7 +716,7 @@ namespace GARTALIN
             }
 
 
-            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSqlLiteral(dc), auditrange);
+            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             dtIno = GetDataSets(strParms).Tables[0];
 
             StringBuilder stepsh = new StringBuilder();
@@ -745,7 +745,7 @@ namespace GARTALIN
         public void AuditsStepsLender(string dc, string barcode, int auditrange, HiddenField hidStepSHList, HiddenField hidStepSHcurrent, string shbmid, string shuserid)
         {
 
-            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
             int intNumi = 0;
@@ -755,7 +755,7 @@ namespace GARTALIN
             }
 
 
-            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSqlLiteral(dc), auditrange);
+            string strParms = string.Format("select id from auditprocessset where account_units='{0}' and auditrange={1}", EscapeSql(dc), auditrange);
             dtIno = GetDataSets(strParms).Tables[0];
 
             StringBuilder stepsh = new StringBuilder();
@@ -770,15 +770,6 @@ namespace GARTALIN
             hidStepSHList.Value = stepsh.ToString().TrimEnd(',') + " ]";
             hidStepSHcurrent.Value = intNumi.ToString();
 
-        }
-
-        /// <summary>
-        /// Single quotes are doubled so a value stays inside a quoted SQL literal. A null input
-        /// returns null, which string.Format writes as an empty string.
-        /// </summary>
-        private static string EscapeSqlLiteral(string value)
-        {
-            return value == null ? null : value.Replace("'", "''");
         }
     }
 }

@@ -8,18 +8,13 @@ namespace GARTALIN
 {
     public partial class AuditBusinessLogic
     {
-        private static string EscapeSqlLiteral(object value)
-        {
-            return value == null ? null : value.ToString().Replace("'", "''");
-        }
-
         #region 通过勾深款审核级别
         private void GetAuditDataByGHKNBF(StringBuilder strJson, string dc, string barcode, int auditrange, string audid, string dzzid)
         {
-            string sql = string.Format(@"select itemorder,itemname,audititemman,itemorder as sorts,'' shr,'' shrsh,isshbm,flowrole,isshbm from AUDITITEM where  isusing=1 and ACCOUNT_UNITS='{0}' and AUDITTYPE='{1}' order by ITEMORDER asc", EscapeSqlLiteral(dc), EscapeSqlLiteral(audid));
+            string sql = string.Format(@"select itemorder,itemname,audititemman,itemorder as sorts,'' shr,'' shrsh,isshbm,flowrole,isshbm from AUDITITEM where  isusing=1 and ACCOUNT_UNITS='{0}' and AUDITTYPE='{1}' order by ITEMORDER asc", EscapeSql(dc), EscapeSql(audid));
             DataTable dt = GetDataSets(sql).Tables[0];
 
-            string sql1 = string.Format(@"select a.AUDITTIME,b.ITEMNAME,t.name,'' as name2, a.auditopinion,a.states,a.itemorder as sorts from AUDITRECORD a left join AUDITITEM b on b.id=a.ITEMID left join U_RS_BASICINFO t on t.man_id=a.REVIEWER  where states=1 and a.barcode='{0}' and a.AUDITRANGE={1} and a.account_nuits='{2}' ", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string sql1 = string.Format(@"select a.AUDITTIME,b.ITEMNAME,t.name,'' as name2, a.auditopinion,a.states,a.itemorder as sorts from AUDITRECORD a left join AUDITITEM b on b.id=a.ITEMID left join U_RS_BASICINFO t on t.man_id=a.REVIEWER  where states=1 and a.barcode='{0}' and a.AUDITRANGE={1} and a.account_nuits='{2}' ", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dt1 = GetDataSets(sql1).Tables[0];
 
             string[] userStr;
@@ -59,17 +54,17 @@ namespace GARTALIN
                         StringBuilder sbUser = new StringBuilder();
                         if (sorts == 1)
                         {
-                            sbUser.AppendFormat(@"select g.account_name id,u.account_fullusername name from u_account_group g  left join u_account u on u.account_name=g.account_name where g.group_name='{0}' and g.account_units='{1}' and  g.account_name in(select nameid id  from UN_GHZW_VALUE t  where dzzid='{2}' and dnzwid='1004')", EscapeSqlLiteral(flowrole), EscapeSqlLiteral(dc), EscapeSqlLiteral(dzzid));
+                            sbUser.AppendFormat(@"select g.account_name id,u.account_fullusername name from u_account_group g  left join u_account u on u.account_name=g.account_name where g.group_name='{0}' and g.account_units='{1}' and  g.account_name in(select nameid id  from UN_GHZW_VALUE t  where dzzid='{2}' and dnzwid='1004')", EscapeSql(flowrole), EscapeSql(dc), EscapeSql(dzzid));
                             areader = GetDataSets(sbUser.ToString()).Tables[0];
                         }
                         if (sorts == 2)
                         {
-                            sbUser.AppendFormat(@"select g.account_name id,u.account_fullusername name from u_account_group g   left join u_account u on u.account_name=g.account_name where g.account_units='{0}' and g.group_name='{1}'", EscapeSqlLiteral(dc), EscapeSqlLiteral(flowrole));
+                            sbUser.AppendFormat(@"select g.account_name id,u.account_fullusername name from u_account_group g   left join u_account u on u.account_name=g.account_name where g.account_units='{0}' and g.group_name='{1}'", EscapeSql(dc), EscapeSql(flowrole));
                             areader = GetDataSets(sbUser.ToString()).Tables[0];
                         }
                         if (sorts == 3)
                         {
-                            sbUser.AppendFormat(@"select g.account_name id,u.account_fullusername name from u_account_group g   left join u_account u on u.account_name=g.account_name where g.account_units='{0}' and g.group_name='{1}'", EscapeSqlLiteral(dc), EscapeSqlLiteral(flowrole));
+                            sbUser.AppendFormat(@"select g.account_name id,u.account_fullusername name from u_account_group g   left join u_account u on u.account_name=g.account_name where g.account_units='{0}' and g.group_name='{1}'", EscapeSql(dc), EscapeSql(flowrole));
                             areader = GetDataSets(sbUser.ToString()).Tables[0];
                         }
                         sb = new StringBuilder();
@@ -93,10 +88,10 @@ namespace GARTALIN
         #region 出差费审核
         private void GetAuditDataByTravel(StringBuilder strJson, string dc, string barcode, int auditrange, string audid, string shbmid, string manid)
         {
-            string sql = string.Format(@"select itemorder,itemname,audititemman,itemorder as sorts,'' shr,'' shrsh,isshbm,flowrole from AUDITITEM where  isusing=1 and ACCOUNT_UNITS='{0}' and AUDITTYPE='{1}' order by ITEMORDER asc", EscapeSqlLiteral(dc), EscapeSqlLiteral(audid));
+            string sql = string.Format(@"select itemorder,itemname,audititemman,itemorder as sorts,'' shr,'' shrsh,isshbm,flowrole from AUDITITEM where  isusing=1 and ACCOUNT_UNITS='{0}' and AUDITTYPE='{1}' order by ITEMORDER asc", EscapeSql(dc), EscapeSql(audid));
             DataTable dt = GetDataSets(sql).Tables[0];
 
-            string sql1 = string.Format(@"select a.AUDITTIME,b.ITEMNAME,t.name,'' as name2, a.auditopinion,a.states,a.itemorder as sorts from AUDITRECORD a left join AUDITITEM b on b.id=a.ITEMID left join U_RS_BASICINFO t on t.man_id=a.REVIEWER  where states=1 and a.barcode='{0}' and a.AUDITRANGE={1} and a.account_nuits='{2}' ", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string sql1 = string.Format(@"select a.AUDITTIME,b.ITEMNAME,t.name,'' as name2, a.auditopinion,a.states,a.itemorder as sorts from AUDITRECORD a left join AUDITITEM b on b.id=a.ITEMID left join U_RS_BASICINFO t on t.man_id=a.REVIEWER  where states=1 and a.barcode='{0}' and a.AUDITRANGE={1} and a.account_nuits='{2}' ", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dt1 = GetDataSets(sql1).Tables[0];
 
             string[] userStr;
@@ -125,21 +120,21 @@ namespace GARTALIN
                         foreach (string user in userStr)
                         {
                             sb.AppendFormat("'{0}',", user);
-                            sb2.AppendFormat("'{0}',", EscapeSqlLiteral(user));
+                            sb2.AppendFormat("'{0}',", EscapeSql(user));
                         }
                         string isshbm = dr["isshbm"].ToString();
                         if (isshbm == "1")//部门主管
                         {
                             string shbmids = "";
                             string flowrole = dr["flowrole"].ToString();
-                            string sbsql = string.Format("select GetOtherSHRByUserid('{0}','{1}') from dual", EscapeSqlLiteral(manid), EscapeSqlLiteral(flowrole));
+                            string sbsql = string.Format("select GetOtherSHRByUserid('{0}','{1}') from dual", EscapeSql(manid), EscapeSql(flowrole));
                             areader = GetDataSets(sbsql).Tables[0];
                             if (areader.Rows.Count > 0 && !string.IsNullOrEmpty(areader.Rows[0][0].ToString()))
                             {
                                 sb = new StringBuilder();
                                 string otherSHR = "";
                                 otherSHR = areader.Rows[0][0].ToString();
-                                DataTable dtName = this.GetDataSets(string.Format(@"select a.name   from U_RS_BASICINFO a where a.man_id='{0}' ", EscapeSqlLiteral(otherSHR))).Tables[0];
+                                DataTable dtName = this.GetDataSets(string.Format(@"select a.name   from U_RS_BASICINFO a where a.man_id='{0}' ", EscapeSql(otherSHR))).Tables[0];
                                 if (dtName.Rows.Count > 0)
                                 {
                                     sb = new StringBuilder();
@@ -152,14 +147,14 @@ namespace GARTALIN
                             }
                             else
                             {
-                                sbsql = string.Format("SELECT department_code,dept_classno FROM U_RS_DEPARTMENT START WITH department_code ='{0}' CONNECT BY PRIOR  dept_classno=department_code", EscapeSqlLiteral(shbmid));
+                                sbsql = string.Format("SELECT department_code,dept_classno FROM U_RS_DEPARTMENT START WITH department_code ='{0}' CONNECT BY PRIOR  dept_classno=department_code", EscapeSql(shbmid));
                                 DataTable dtShbmids = this.GetDataSets(sbsql).Tables[0];
                                 if (dtShbmids.Rows.Count > 0)
                                 {
                                     for (int shbmidsI = 0; shbmidsI < dtShbmids.Rows.Count; shbmidsI++)
                                     {
                                         shbmids = dtShbmids.Rows[shbmidsI]["department_code"].ToString();
-                                        sbsql = string.Format(@"select a.name   from U_RS_BASICINFO a where a.man_id in ({0}) and a.department_code = '{1}'", sb2.ToString().TrimEnd(','), EscapeSqlLiteral(shbmids));
+                                        sbsql = string.Format(@"select a.name   from U_RS_BASICINFO a where a.man_id in ({0}) and a.department_code = '{1}'", sb2.ToString().TrimEnd(','), EscapeSql(shbmids));
                                         areader = GetDataSets(sbsql).Tables[0];
                                         if (areader.Rows.Count > 0)
                                         {
@@ -181,13 +176,13 @@ namespace GARTALIN
                             {
                                 //获取当前部门领导的上级
                                 sb = new StringBuilder();
-                                string sbsql = string.Format("select GetSHRByFlow('{0}','{1}') from dual", EscapeSqlLiteral(manid), EscapeSqlLiteral(dr["flowrole"].ToString()));
+                                string sbsql = string.Format("select GetSHRByFlow('{0}','{1}') from dual", EscapeSql(manid), EscapeSql(dr["flowrole"].ToString()));
                                 areader = GetDataSets(sbsql).Tables[0];
                                 if (areader.Rows.Count > 0)
                                 {
                                     string SecManid = areader.Rows[0][0].ToString();
                                     string name = SecManid.TrimEnd(';');
-                                    sbsql = string.Format("select GetUserNameByID('{0}') from dual", EscapeSqlLiteral(name));
+                                    sbsql = string.Format("select GetUserNameByID('{0}') from dual", EscapeSql(name));
                                     areader = GetDataSets(sbsql).Tables[0];
                                     if (areader.Rows.Count > 0)
                                     {
@@ -223,10 +218,10 @@ namespace GARTALIN
         #region 借款单审核
         private void GetAuditDataLender(StringBuilder strJson, string dc, string barcode, int auditrange, string audid, string shbmid, string shuserid)
         {
-            string sql = string.Format(@"select itemorder,itemname,audititemman,itemorder as sorts,'' shr,'' shrsh,isshbm from AUDITITEM where  isusing=1 and ACCOUNT_UNITS='{0}' and AUDITTYPE='{1}' order by ITEMORDER asc", EscapeSqlLiteral(dc), EscapeSqlLiteral(audid));
+            string sql = string.Format(@"select itemorder,itemname,audititemman,itemorder as sorts,'' shr,'' shrsh,isshbm from AUDITITEM where  isusing=1 and ACCOUNT_UNITS='{0}' and AUDITTYPE='{1}' order by ITEMORDER asc", EscapeSql(dc), EscapeSql(audid));
             DataTable dt = GetDataSets(sql).Tables[0];
 
-            string sql1 = string.Format(@"select a.AUDITTIME,b.ITEMNAME,t.name,'' as name2, a.auditopinion,a.states,a.itemorder as sorts from AUDITRECORD a left join AUDITITEM b on b.id=a.ITEMID left join U_RS_BASICINFO t on t.man_id=a.REVIEWER  where states=1 and a.barcode='{0}' and a.AUDITRANGE={1} and a.account_nuits='{2}' ", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string sql1 = string.Format(@"select a.AUDITTIME,b.ITEMNAME,t.name,'' as name2, a.auditopinion,a.states,a.itemorder as sorts from AUDITRECORD a left join AUDITITEM b on b.id=a.ITEMID left join U_RS_BASICINFO t on t.man_id=a.REVIEWER  where states=1 and a.barcode='{0}' and a.AUDITRANGE={1} and a.account_nuits='{2}' ", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dt1 = GetDataSets(sql1).Tables[0];
 
             string[] userStr;
@@ -253,14 +248,14 @@ namespace GARTALIN
                         sb = new StringBuilder();
                         foreach (string user in userStr)
                         {
-                            sb.AppendFormat("'{0}',", EscapeSqlLiteral(user));
+                            sb.AppendFormat("'{0}',", EscapeSql(user));
                         }
                         string isshbm = dr["isshbm"].ToString();
                         areader = new DataTable();
                         if (isshbm == "1")
                         {
                             StringBuilder sbUser = new StringBuilder();
-                            sbUser.AppendFormat(@"select a.name,a.man_id   from U_RS_BASICINFO a where a.man_id in ({0}) and (a.department_code like '{1}%' ) ", sb.ToString().TrimEnd(','), EscapeSqlLiteral(shbmid.Substring(0, 2)));
+                            sbUser.AppendFormat(@"select a.name,a.man_id   from U_RS_BASICINFO a where a.man_id in ({0}) and (a.department_code like '{1}%' ) ", sb.ToString().TrimEnd(','), EscapeSql(shbmid.Substring(0, 2)));
                             areader = GetDataSets(sbUser.ToString()).Tables[0];
                         }
                         else if (isshbm == "2")
@@ -294,7 +289,7 @@ namespace GARTALIN
         #region 审核流程历史
         private void GetAuditData(StringBuilder strJson, string dc, string audid)
         {
-            string sql = string.Format(@"select itemorder,itemname from AUDITITEM where  isusing=1 and ACCOUNT_UNITS='{0}' and AUDITTYPE='{1}' order by ITEMORDER asc", EscapeSqlLiteral(dc), EscapeSqlLiteral(audid));
+            string sql = string.Format(@"select itemorder,itemname from AUDITITEM where  isusing=1 and ACCOUNT_UNITS='{0}' and AUDITTYPE='{1}' order by ITEMORDER asc", EscapeSql(dc), EscapeSql(audid));
             DataTable dt = GetDataSets(sql).Tables[0];
             if (dt.Rows.Count > 0)
             {
@@ -313,7 +308,7 @@ namespace GARTALIN
         {
             string str = "";
             StringBuilder strbuilder = new StringBuilder();
-            strbuilder.AppendFormat("select department_code from (SELECT department_code,dept_classno FROM U_RS_DEPARTMENT START WITH department_code ='{0}' CONNECT BY PRIOR  dept_classno=department_code ) where dept_classno is null", EscapeSqlLiteral(department_code));
+            strbuilder.AppendFormat("select department_code from (SELECT department_code,dept_classno FROM U_RS_DEPARTMENT START WITH department_code ='{0}' CONNECT BY PRIOR  dept_classno=department_code ) where dept_classno is null", EscapeSql(department_code));
             DataTable dt = GetDataSets(strbuilder.ToString()).Tables[0];
             if (dt.Rows.Count > 0)
             {
@@ -330,20 +325,20 @@ namespace GARTALIN
             ConStr = conStr;
             Button _auditBtn = aduitBtn;
 
-            string Sqlmax = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string Sqlmax = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataSet dsMax = GetDataSets(Sqlmax);
             int Itemorder = 0;
             if (dsMax.Tables[0].Rows.Count >= 1 && dsMax.Tables[0].Rows[0][0].ToString() != "")
                 Itemorder = int.Parse(dsMax.Tables[0].Rows[0][0].ToString());
 
-            string SqlProcessSet = "select * from auditprocessset where account_units='" + EscapeSqlLiteral(dc) + "' and auditrange=10";
+            string SqlProcessSet = "select * from auditprocessset where account_units='" + EscapeSql(dc) + "' and auditrange=10";
             DataSet dsProcessSet = GetDataSets(SqlProcessSet);
             if (dsProcessSet.Tables[0].Rows.Count > 0)
             {
                 //'找到下一个应该审核的内容
                 int NextIorder;
                 NextIorder = Itemorder + 1;
-                string SqlAuditSet = "select min(ITEMORDER) from AUDITITEM where  ITEMORDER>=" + NextIorder + " and isusing=1 and ACCOUNT_UNITS='" + EscapeSqlLiteral(dc) + "' and AUDITTYPE=" + dsProcessSet.Tables[0].Rows[0]["id"].ToString();
+                string SqlAuditSet = "select min(ITEMORDER) from AUDITITEM where  ITEMORDER>=" + NextIorder + " and isusing=1 and ACCOUNT_UNITS='" + EscapeSql(dc) + "' and AUDITTYPE=" + dsProcessSet.Tables[0].Rows[0]["id"].ToString();
                 DataSet dsAuditSet = GetDataSets(SqlAuditSet);
                 int Iorder = 0;
                 if (dsAuditSet.Tables[0].Rows.Count >= 1 && dsAuditSet.Tables[0].Rows[0][0].ToString() != "")
@@ -387,20 +382,20 @@ namespace GARTALIN
         {
             int str = 0;
             ConStr = conStr;
-            string Sqlmax = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string Sqlmax = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataSet dsMax = GetDataSets(Sqlmax);
             int Itemorder = 0;
             if (dsMax.Tables[0].Rows.Count >= 1 && dsMax.Tables[0].Rows[0][0].ToString() != "")
                 Itemorder = int.Parse(dsMax.Tables[0].Rows[0][0].ToString());
 
-            string SqlProcessSet = "select * from auditprocessset where account_units='" + EscapeSqlLiteral(dc) + "' and auditrange=" + auditrange;
+            string SqlProcessSet = "select * from auditprocessset where account_units='" + EscapeSql(dc) + "' and auditrange=" + auditrange;
             DataSet dsProcessSet = GetDataSets(SqlProcessSet);
             if (dsProcessSet.Tables[0].Rows.Count > 0)
             {
                 //'找到下一个应该审核的内容
                 int NextIorder;
                 NextIorder = Itemorder + 1;
-                string SqlAuditSet = "select min(ITEMORDER) from AUDITITEM where  ITEMORDER>=" + NextIorder + " and isusing=1 and ACCOUNT_UNITS='" + EscapeSqlLiteral(dc) + "' and AUDITTYPE=" + dsProcessSet.Tables[0].Rows[0]["id"].ToString();
+                string SqlAuditSet = "select min(ITEMORDER) from AUDITITEM where  ITEMORDER>=" + NextIorder + " and isusing=1 and ACCOUNT_UNITS='" + EscapeSql(dc) + "' and AUDITTYPE=" + dsProcessSet.Tables[0].Rows[0]["id"].ToString();
                 DataSet dsAuditSet = GetDataSets(SqlAuditSet);
                 int Iorder = 0;
                 if (dsAuditSet.Tables[0].Rows.Count >= 1 && dsAuditSet.Tables[0].Rows[0][0].ToString() != "")
@@ -432,20 +427,20 @@ namespace GARTALIN
         {
             int str = 0;
 
-            string Sqlmax = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSqlLiteral(barcode), auditrange, EscapeSqlLiteral(dc));
+            string Sqlmax = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataSet dsMax = GetDataSets(Sqlmax);
             int Itemorder = 0;
             if (dsMax.Tables[0].Rows.Count >= 1 && dsMax.Tables[0].Rows[0][0].ToString() != "")
                 Itemorder = int.Parse(dsMax.Tables[0].Rows[0][0].ToString());
 
-            string SqlProcessSet = "select * from auditprocessset where account_units='" + EscapeSqlLiteral(dc) + "' and auditrange=" + auditrange;
+            string SqlProcessSet = "select * from auditprocessset where account_units='" + EscapeSql(dc) + "' and auditrange=" + auditrange;
             DataSet dsProcessSet = GetDataSets(SqlProcessSet);
             if (dsProcessSet.Tables[0].Rows.Count > 0)
             {
                 //'找到下一个应该审核的内容
                 int NextIorder;
                 NextIorder = Itemorder + 1;
-                string SqlAuditSet = "select min(ITEMORDER) from AUDITITEM where  ITEMORDER>=" + NextIorder + " and isusing=1 and ACCOUNT_UNITS='" + EscapeSqlLiteral(dc) + "' and AUDITTYPE=" + dsProcessSet.Tables[0].Rows[0]["id"].ToString();
+                string SqlAuditSet = "select min(ITEMORDER) from AUDITITEM where  ITEMORDER>=" + NextIorder + " and isusing=1 and ACCOUNT_UNITS='" + EscapeSql(dc) + "' and AUDITTYPE=" + dsProcessSet.Tables[0].Rows[0]["id"].ToString();
                 DataSet dsAuditSet = GetDataSets(SqlAuditSet);
                 int Iorder = 0;
                 if (dsAuditSet.Tables[0].Rows.Count >= 1 && dsAuditSet.Tables[0].Rows[0][0].ToString() != "")
@@ -481,7 +476,7 @@ namespace GARTALIN
         /// <returns></returns>
         public DataTable GetAuditBZ(string barcode, string dc, int auditrange)
         {
-            string sql = string.Format("select t.REVIEWER as shr from auditrecord t WHERE t.BARCODE='{0}' and ACCOUNT_NUITS='{1}'and AUDITRANGE={2} and  t.states=1 ORDER BY t.ITEMORDER  ", EscapeSqlLiteral(barcode), EscapeSqlLiteral(dc), auditrange);
+            string sql = string.Format("select t.REVIEWER as shr from auditrecord t WHERE t.BARCODE='{0}' and ACCOUNT_NUITS='{1}'and AUDITRANGE={2} and  t.states=1 ORDER BY t.ITEMORDER  ", EscapeSql(barcode), EscapeSql(dc), auditrange);
             DataTable dt = GetDataTable(sql);
             return dt;
         }
@@ -490,7 +485,7 @@ namespace GARTALIN
         #region 取得当前环节审核人
         public string[] AuditSHR(int iorder, string dc, int auditrange)
         {
-            string SqlProcessSet = "select * from auditprocessset where account_units='" + EscapeSqlLiteral(dc) + "' and auditrange=" + auditrange;
+            string SqlProcessSet = "select * from auditprocessset where account_units='" + EscapeSql(dc) + "' and auditrange=" + auditrange;
             DataSet dsProcessSet = GetDataSets(SqlProcessSet);
             if (dsProcessSet.Tables[0].Rows.Count > 0)
             {
@@ -529,14 +524,14 @@ namespace GARTALIN
         {
             string shr1 = "";
             string shr = "";
-            string sqlsb = string.Format(@"select  datavalue  from pub_listdata where listid='{0}' and basicdatacode='ConferenceHysmc'", EscapeSqlLiteral(barcode));//取得会议室
+            string sqlsb = string.Format(@"select  datavalue  from pub_listdata where listid='{0}' and basicdatacode='ConferenceHysmc'", EscapeSql(barcode));//取得会议室
             DataSet ddm = GetDataSets(sqlsb);
             if (ddm.Tables[0].Rows.Count > 0)
             {
                 string ddmValue = "";
                 ddmValue = ddm.Tables[0].Rows[0]["datavalue"].ToString();
                  //查询审批人
-                string sql = string.Format("select s.moduleid value,s.modulename text,shr,b.name from U_BASEINFO s left join u_rs_basicinfo b on s.shr=b.man_id WHERE MODULETYPE='{0}' and s.ACCOUNT_UNITS='{1}' and Moduleid='{2}' order by moduleid", "Set_MeetRoom", "ZH", EscapeSqlLiteral(ddmValue));
+                string sql = string.Format("select s.moduleid value,s.modulename text,shr,b.name from U_BASEINFO s left join u_rs_basicinfo b on s.shr=b.man_id WHERE MODULETYPE='{0}' and s.ACCOUNT_UNITS='{1}' and Moduleid='{2}' order by moduleid", "Set_MeetRoom", "ZH", EscapeSql(ddmValue));
                 DataTable dt1 = GetDataSets(sql).Tables[0];
                 if (dt1.Rows.Count > 0)
                 {
@@ -569,7 +564,7 @@ namespace GARTALIN
 
         public bool GetUserPower(string gName)
         {
-            DataTable dt = GetDataSets(string.Format(@"select t.group_name from u_account_group t  where t.account_name='{0}'and t.account_units='{1}' and t.group_name='{2}'", EscapeSqlLiteral(model.MLogin_User_ID), EscapeSqlLiteral(model.MAccount_Units), EscapeSqlLiteral(gName))).Tables[0];
+            DataTable dt = GetDataSets(string.Format(@"select t.group_name from u_account_group t  where t.account_name='{0}'and t.account_units='{1}' and t.group_name='{2}'", EscapeSql(model.MLogin_User_ID), EscapeSql(model.MAccount_Units), EscapeSql(gName))).Tables[0];
             if (dt.Rows.Count > 0)
             {
                 return true;
@@ -579,7 +574,7 @@ namespace GARTALIN
 
         public bool GetUserPower(string gName, string userid, string dc)
         {
-            DataTable dt = GetDataSets(string.Format(@"select t.group_name from u_account_group t  where t.account_name='{0}'and t.account_units='{1}' and t.group_name='{2}'", EscapeSqlLiteral(userid), EscapeSqlLiteral(dc), EscapeSqlLiteral(gName))).Tables[0];
+            DataTable dt = GetDataSets(string.Format(@"select t.group_name from u_account_group t  where t.account_name='{0}'and t.account_units='{1}' and t.group_name='{2}'", EscapeSql(userid), EscapeSql(dc), EscapeSql(gName))).Tables[0];
             if (dt.Rows.Count > 0)
             {
                 return true;
@@ -599,7 +594,7 @@ namespace GARTALIN
  inner join U_SECOBJS a
     on a.itemname = t.man_id
  where a.objectname = '{0}' and d.use=1 and t.dc_id='{1}'
-   and a.permissions > 15", EscapeSqlLiteral(objectname), EscapeSqlLiteral(dc))).Tables[0];
+   and a.permissions > 15", EscapeSql(objectname), EscapeSql(dc))).Tables[0];
             DataTable nDt = dt.Clone();
             if (dt.Rows.Count > 0)
             {
