@@ -485,7 +485,7 @@ namespace GARTALIN
                                 // The AUDITITEMMAN ids are turned into a quoted IN list. Example:
                                 // "a;b;" becomes 'a','b','' after the trailing comma is trimmed.
                                 // The trailing empty item is kept.
-                                string deptId = newData.Rows[0]["AUDITITEMMAN"].ToString().ToString();
+                                string deptId = newData.Rows[0]["AUDITITEMMAN"].ToString();
                                 string[] deptIds = deptId.Split(';');
                                 StringBuilder deptIdSt = new StringBuilder();
                                 foreach (string id in deptIds)
@@ -653,7 +653,7 @@ namespace GARTALIN
                         StringBuilder strTemp = new StringBuilder();
                         if (newData.Rows[0]["ISSHBM"].ToString() == "1")
                         {
-                            string deptId = newData.Rows[0]["AUDITITEMMAN"].ToString().ToString();
+                            string deptId = newData.Rows[0]["AUDITITEMMAN"].ToString();
                             string[] deptIds = deptId.Split(';');
                             StringBuilder deptIdSt = new StringBuilder();
                             foreach (string id in deptIds)

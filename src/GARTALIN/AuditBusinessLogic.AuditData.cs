@@ -114,7 +114,7 @@ namespace GARTALIN
                 for (int i = dt2.Rows.Count - 1; i >= 0; i--)
                 {
                     bar = dt2.Rows[i][barcode].ToString();
-                    if (bar.ToString() != string.Empty)//判断数据是否为空
+                    if (bar != string.Empty)//判断数据是否为空
                     {
                         string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.AUDITRANGE={1} and a.account_nuits='{2}' and a.states=1", EscapeSql(bar), auditrange, dc);
                         DataSet dsg = GetDataSets(sql);
@@ -155,7 +155,7 @@ namespace GARTALIN
                 for (int i = dt2.Rows.Count - 1; i >= 0; i--)
                 {
                     bar = dt2.Rows[i][barcode].ToString();
-                    if (bar.ToString() != string.Empty)//判断数据是否为空
+                    if (bar != string.Empty)//判断数据是否为空
                     {
                         string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.AUDITRANGE={1} and a.account_nuits='{2}' and a.states=1", EscapeSql(bar), auditrange, dc);
                         DataSet dsg = GetDataSets(sql);
@@ -227,7 +227,7 @@ namespace GARTALIN
                 for (int i = dt2.Rows.Count - 1; i >= 0; i--)
                 {
                     bar = dt2.Rows[i][barcode].ToString();
-                    if (bar.ToString() != string.Empty)//判断数据是否为空
+                    if (bar != string.Empty)//判断数据是否为空
                     {
                         string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.AUDITRANGE={1} and a.account_nuits='{2}' and a.states=1", EscapeSql(bar), auditrange, dc);
                         DataSet dsg = GetDataSets(sql);
@@ -298,7 +298,7 @@ namespace GARTALIN
                 for (int i = dt2.Rows.Count - 1; i >= 0; i--)
                 {
                     bar = dt2.Rows[i][barcode].ToString();
-                    if (bar.ToString() != string.Empty)//判断数据是否为空
+                    if (bar != string.Empty)//判断数据是否为空
                     {
                         string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.AUDITRANGE={1} and a.account_nuits='{2}' and a.states=1", EscapeSql(bar), auditrange, dc);
                         DataSet dsg = GetDataSets(sql);
@@ -355,7 +355,7 @@ namespace GARTALIN
                 for (int i = dt2.Rows.Count - 1; i >= 0; i--)
                 {
                     bar = dt2.Rows[i][barcode].ToString();
-                    if (bar.ToString() != string.Empty)//判断数据是否为空
+                    if (bar != string.Empty)//判断数据是否为空
                     {
                         string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.AUDITRANGE={1} and a.account_nuits='{2}' and a.states=1", EscapeSql(bar), auditrange, dc);
                         DataSet dsg = GetDataSets(sql);
@@ -396,7 +396,7 @@ namespace GARTALIN
                 for (int i = dt2.Rows.Count - 1; i >= 0; i--)
                 {
                     bar = dt2.Rows[i][barcode].ToString();
-                    if (bar.ToString() != string.Empty)//判断数据是否为空
+                    if (bar != string.Empty)//判断数据是否为空
                     {
                         string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.AUDITRANGE={1} and a.account_nuits='{2}' and a.states=1", EscapeSql(bar), auditrange, dc);
                         DataSet dsg = GetDataSets(sql);
@@ -468,7 +468,7 @@ namespace GARTALIN
                 for (int i = dt2.Rows.Count - 1; i >= 0; i--)
                 {
                     bar = dt2.Rows[i][barcode].ToString();
-                    if (bar.ToString() != string.Empty)//判断数据是否为空
+                    if (bar != string.Empty)//判断数据是否为空
                     {
                         string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.AUDITRANGE={1} and a.account_nuits='{2}' and a.states=1", EscapeSql(bar), auditrange, dc);
                         DataSet dsg = GetDataSets(sql);
@@ -539,7 +539,7 @@ namespace GARTALIN
                 for (int i = dt2.Rows.Count - 1; i >= 0; i--)
                 {
                     bar = dt2.Rows[i][barcode].ToString();
-                    if (bar.ToString() != string.Empty)//判断数据是否为空
+                    if (bar != string.Empty)//判断数据是否为空
                     {
                         string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.AUDITRANGE={1} and a.account_nuits='{2}' and a.states=1", EscapeSql(bar), auditrange, dc);
                         DataSet dsg = GetDataSets(sql);

@@ -528,8 +528,7 @@ namespace GARTALIN
             DataSet ddm = GetDataSets(sqlsb);
             if (ddm.Tables[0].Rows.Count > 0)
             {
-                string ddmValue = "";
-                ddmValue = ddm.Tables[0].Rows[0]["datavalue"].ToString();
+                string ddmValue = ddm.Tables[0].Rows[0]["datavalue"].ToString();
                  //查询审批人
                 string sql = string.Format("select s.moduleid value,s.modulename text,shr,b.name from U_BASEINFO s left join u_rs_basicinfo b on s.shr=b.man_id WHERE MODULETYPE='{0}' and s.ACCOUNT_UNITS='{1}' and Moduleid='{2}' order by moduleid", "Set_MeetRoom", "ZH", EscapeSql(ddmValue));
                 DataTable dt1 = GetDataSets(sql).Tables[0];
@@ -647,12 +646,12 @@ namespace GARTALIN
 
         public string ToNumberStr2(string o)
         {
-            return ToNumbers((object)o, 2);
+            return ToNumbers(o, 2);
         }
 
         public string ToNumberStr3(string o)
         {
-            return ToNumbers((object)o, 3);
+            return ToNumbers(o, 3);
         }
 
 

@@ -170,8 +170,7 @@ namespace GARTALIN
                                 // id has no entry in U_RS_BASICINFO, the step shows no reviewer at
                                 // all rather than the configured ids.
                                 sbshr = new StringBuilder();
-                                string depschr = "";
-                                depschr = dtyuan.Rows[0][0].ToString();
+                                string depschr = dtyuan.Rows[0][0].ToString();
                                 DataTable dtu =GetDataSets(string.Format("select a.name   from U_RS_BASICINFO a where a.man_id='{0}' ", EscapeSql(depschr))).Tables[0];
                                 if (dtu.Rows.Count > 0)
                                 {
@@ -316,8 +315,7 @@ namespace GARTALIN
                             if (dtyuan.Rows.Count > 0 && !string.IsNullOrEmpty(dtyuan.Rows[0][0].ToString()))
                             {
                                 sbshr = new StringBuilder();
-                                string depschr = "";
-                                depschr = dtyuan.Rows[0][0].ToString();
+                                string depschr = dtyuan.Rows[0][0].ToString();
                                 DataTable dtu = GetDataSets(string.Format("select a.name   from U_RS_BASICINFO a where a.man_id='{0}' ", EscapeSql(depschr))).Tables[0];
                                 if (dtu.Rows.Count > 0)
                                 {
@@ -458,8 +456,7 @@ namespace GARTALIN
                             if (dtyuan.Rows.Count > 0 && !string.IsNullOrEmpty(dtyuan.Rows[0][0].ToString()))
                             {
                                 sbshr = new StringBuilder();
-                                string depschr = "";
-                                depschr = dtyuan.Rows[0][0].ToString();
+                                string depschr = dtyuan.Rows[0][0].ToString();
                                 DataTable dtu = GetDataSets(string.Format("select a.name   from U_RS_BASICINFO a where a.man_id='{0}' ", EscapeSql(depschr))).Tables[0];
                                 if (dtu.Rows.Count > 0)
                                 {

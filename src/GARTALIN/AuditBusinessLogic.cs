@@ -163,7 +163,7 @@ namespace GARTALIN
 
             int d = 1;
             d = GetDay(y, m, d);
-            return string.Format(new DateTime(y, m, d).ToString("yyyy-MM-dd"));
+            return new DateTime(y, m, d).ToString("yyyy-MM-dd");
         }
         /// <summary>
         /// 获取月份结束时间
@@ -173,12 +173,9 @@ namespace GARTALIN
         /// <returns></returns>
         public string GetDateEnd(int year, int month)
         {
-            int y = year;
-            int m = month;
-
             int d = 1;
-            d = GetDay(y, m, d);
-            return string.Format(new DateTime(year, month, d).ToString("yyyy-MM-dd"));
+            d = GetDay(year, month, d);
+            return new DateTime(year, month, d).ToString("yyyy-MM-dd");
         }
         /// <summary>
         /// 获取格式为2014-08-23 13:26:06 的时间
@@ -382,40 +379,24 @@ namespace GARTALIN
         }
         public void ShowDialog_Question(Page p, string message)
         {
-            string tips = "";
-            if (tips == "")
-            {
-                tips = "  信息提示  ";
-            }
+            string tips = "  信息提示  ";
             SetDialog(p, tips, message, "question");
 
         }
         public void ShowDialog_Warn(Page p, string message)
         {
-            string tips = "";
-            if (tips == "")
-            {
-                tips = "  信息提示  ";
-            }
+            string tips = "  信息提示  ";
             SetDialog(p, tips, message, "warn");
         }
         public void ShowDialog_Success(Page p, string message)
         {
-            string tips = "";
-            if (tips == "")
-            {
-                tips = "  信息提示  ";
-            }
+            string tips = "  信息提示  ";
             SetDialog(p, tips, message, "success");
         }
 
         public void ShowDialog_Successkq(Page p, string message)
         {
-            string tips = "";
-            if (tips == "")
-            {
-                tips = "  信息提示  ";
-            }
+            string tips = "  信息提示  ";
             SetDialogkq(p, tips, message, "success");
         }
 
@@ -438,11 +419,6 @@ namespace GARTALIN
 
         public void CloseDialog(Page p, string message)
         {
-            string tips = "";
-            if (tips == "")
-            {
-                tips = "  信息提示  ";
-            }
             p.ClientScript.RegisterStartupScript(GetType(), "success2", "Close_dialog();", true);
         }
         #endregion
@@ -1114,14 +1090,7 @@ namespace GARTALIN
         public bool OracleTrans(string conStr, List<string> listSql)
         {
             OracleConnection con = new OracleConnection(conStr);
-            try
-            {
-                con.Open();
-            }
-            catch
-            {
-                throw;
-            }
+            con.Open();
 
             OracleTransaction tx = con.BeginTransaction();
             OracleCommand cmd = new OracleCommand();
@@ -1157,14 +1126,7 @@ namespace GARTALIN
         public bool OracleTrans(List<string> listSql)
         {
             OracleConnection con = new OracleConnection(ConStr);
-            try
-            {
-                con.Open();
-            }
-            catch
-            {
-                throw;
-            }
+            con.Open();
             OracleTransaction tx = con.BeginTransaction();
             OracleCommand cmd = new OracleCommand();
             cmd.Transaction = tx;
@@ -1199,14 +1161,7 @@ namespace GARTALIN
         public bool OracleTrans(List<OracleModel> listSql)
         {
             OracleConnection con = new OracleConnection(ConStr);
-            try
-            {
-                con.Open();
-            }
-            catch
-            {
-                throw;
-            }
+            con.Open();
             OracleTransaction tx = con.BeginTransaction();
             OracleCommand cmd = new OracleCommand();
             cmd.Transaction = tx;
