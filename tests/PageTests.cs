@@ -73,7 +73,7 @@ namespace Tests
         public void SessionExpiredPromptAppearsOnlyWhenTheQueryAsksForIt()
         {
             Assert.Contains("alert('会话过期，请重新登录！');window.top.location.href='Login.aspx'", Run("BackLogin", "rhloginbackid=1").Body);
-            Assert.Contains("showalert('会话过期，请重新登录！','','error',agheera)", Run("BackLoginWap", "rhloginbackid=1").Body);
+            Assert.Contains("showalert('会话过期，请重新登录！','','error',backLoginInFrame)", Run("BackLoginWap", "rhloginbackid=1").Body);
             Assert.DoesNotContain("会话过期", Run("BackLogin").Body);
             Assert.DoesNotContain("会话过期", Run("BackLoginWap").Body);
         }

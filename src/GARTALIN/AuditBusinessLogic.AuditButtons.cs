@@ -17,7 +17,7 @@ namespace GARTALIN
         public void Audits(string userid, string dc, string barcode, int auditrange, string adutiType, string aduitTtile, Button aduitBtn)
         {
             string itemid = "";
-            string Auditrange = auditrange.ToString();
+            string range = auditrange.ToString();
 
             //查询当前进度
             string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
@@ -37,11 +37,11 @@ namespace GARTALIN
             {
 
                 //获取下一属性（下一审批环节）
-                int nextodrer = order + 1;
+                int nextOrder = order + 1;
                 // The next order is the smallest enabled ITEMORDER at or above order+1, so
                 // disabled steps are skipped. Example: order 2 with steps 3 disabled and 4 enabled
                 // gives next = 4.
-                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextodrer, EscapeSql(dc), newData.Rows[0]["id"].ToString());
+                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextOrder, EscapeSql(dc), newData.Rows[0]["id"].ToString());
                 DataTable otherData = this.GetDataSets(sql).Tables[0];
                 int next = 0;
                 // When no enabled step remains, MIN returns DBNull and next stays 0. The following
@@ -92,7 +92,7 @@ namespace GARTALIN
             // button keeps its markup caption and state, and itemid is "".
             aduitBtn.Attributes.Add("onclick", string.Format("return AssayAudit('{0}'); return false;", aduitTtile));
             aduitBtn.Attributes.Add("itemid", itemid);
-            aduitBtn.Attributes.Add("range", Auditrange);
+            aduitBtn.Attributes.Add("range", range);
             aduitBtn.Attributes.Add("adutiType", adutiType);
             aduitBtn.Attributes.Add("barcode", barcode);
         }
@@ -105,7 +105,7 @@ namespace GARTALIN
             // caption starts as the "no permission" text and is only switched to the step name
             // when a check passes.
             string itemid = "";
-            string Auditrange = auditrange.ToString();
+            string range = auditrange.ToString();
 
             //查询当前进度
             string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
@@ -123,8 +123,8 @@ namespace GARTALIN
             {
 
                 //获取下一属性（下一审批环节）
-                int nextodrer = order + 1;
-                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextodrer, EscapeSql(dc), newData.Rows[0]["id"].ToString());
+                int nextOrder = order + 1;
+                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextOrder, EscapeSql(dc), newData.Rows[0]["id"].ToString());
                 DataTable otherData = this.GetDataSets(sql).Tables[0];
                 int next = 0;
                 if (otherData.Rows.Count >= 1 && otherData.Rows[0][0].ToString() != "")
@@ -250,7 +250,7 @@ namespace GARTALIN
             }
             aduitBtn.Attributes.Add("onclick", string.Format("return AssayAudit('{0}'); return false;", aduitTtile));
             aduitBtn.Attributes.Add("itemid", itemid);
-            aduitBtn.Attributes.Add("range", Auditrange);
+            aduitBtn.Attributes.Add("range", range);
             aduitBtn.Attributes.Add("adutiType", adutiType);
             aduitBtn.Attributes.Add("barcode", barcode);
             aduitBtn.Attributes.Add("manid", manid);
@@ -265,7 +265,7 @@ namespace GARTALIN
         public void Audits(string userid, string dc, string barcode, int auditrange, string adutiType, string aduitTtile, Button aduitBtn, string shbmId, string manid)
         {
             string itemid = "";
-            string Auditrange = auditrange.ToString();
+            string range = auditrange.ToString();
 
             //查询当前进度
             string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
@@ -283,8 +283,8 @@ namespace GARTALIN
             {
 
                 //获取下一属性（下一审批环节）
-                int nextodrer = order + 1;
-                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextodrer, EscapeSql(dc), newData.Rows[0]["id"].ToString());
+                int nextOrder = order + 1;
+                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextOrder, EscapeSql(dc), newData.Rows[0]["id"].ToString());
                 DataTable otherData = this.GetDataSets(sql).Tables[0];
                 int next = 0;
                 if (otherData.Rows.Count >= 1 && otherData.Rows[0][0].ToString() != "")
@@ -404,7 +404,7 @@ namespace GARTALIN
 
             aduitBtn.Attributes.Add("onclick", string.Format("return AssayAudit('{0}'); return false;", aduitTtile));
             aduitBtn.Attributes.Add("itemid", itemid);
-            aduitBtn.Attributes.Add("range", Auditrange);
+            aduitBtn.Attributes.Add("range", range);
             aduitBtn.Attributes.Add("adutiType", adutiType);
             aduitBtn.Attributes.Add("barcode", barcode);
             aduitBtn.Attributes.Add("manid", manid);
@@ -418,7 +418,7 @@ namespace GARTALIN
         public void AuditsKQApply(string userid, string dc, string barcode, int auditrange, string adutiType, string aduitTtile, Button aduitBtn, string shbmId, string manid)
         {
             string itemid = "";
-            string Auditrange = auditrange.ToString();
+            string range = auditrange.ToString();
 
             //查询当前进度
             string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
@@ -436,8 +436,8 @@ namespace GARTALIN
             {
 
                 //获取下一属性（下一审批环节）
-                int nextodrer = order + 1;
-                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextodrer, EscapeSql(dc), newData.Rows[0]["id"].ToString());
+                int nextOrder = order + 1;
+                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextOrder, EscapeSql(dc), newData.Rows[0]["id"].ToString());
                 DataTable otherData = this.GetDataSets(sql).Tables[0];
                 int next = 0;
                 if (otherData.Rows.Count >= 1 && otherData.Rows[0][0].ToString() != "")
@@ -592,7 +592,7 @@ namespace GARTALIN
 
             aduitBtn.Attributes.Add("onclick", string.Format("return AssayAudit('{0}'); return false;", aduitTtile));
             aduitBtn.Attributes.Add("itemid", itemid);
-            aduitBtn.Attributes.Add("range", Auditrange);
+            aduitBtn.Attributes.Add("range", range);
             aduitBtn.Attributes.Add("adutiType", adutiType);
             aduitBtn.Attributes.Add("barcode", barcode);
             aduitBtn.Attributes.Add("manid", manid);
@@ -608,7 +608,7 @@ namespace GARTALIN
         public void AuditsGHPYPX(string userid, string dc, string barcode, int auditrange, string adutiType, string aduitTtile, Button aduitBtn, string shbmId, string shghzzbm, string shdzzbm, string manid)
         {
             string itemid = "";
-            string Auditrange = auditrange.ToString();
+            string range = auditrange.ToString();
 
             //查询当前进度
             string sql = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
@@ -626,8 +626,8 @@ namespace GARTALIN
             {
 
                 //获取下一属性（下一审批环节）
-                int nextodrer = order + 1;
-                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextodrer, EscapeSql(dc), newData.Rows[0]["id"].ToString());
+                int nextOrder = order + 1;
+                sql = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextOrder, EscapeSql(dc), newData.Rows[0]["id"].ToString());
                 DataTable otherData = this.GetDataSets(sql).Tables[0];
                 int next = 0;
                 if (otherData.Rows.Count >= 1 && otherData.Rows[0][0].ToString() != "")
@@ -756,7 +756,7 @@ namespace GARTALIN
             }
             aduitBtn.Attributes.Add("onclick", string.Format("return AssayAudit('{0}'); return false;", aduitTtile));
             aduitBtn.Attributes.Add("itemid", itemid);
-            aduitBtn.Attributes.Add("range", Auditrange);
+            aduitBtn.Attributes.Add("range", range);
             aduitBtn.Attributes.Add("adutiType", adutiType);
             aduitBtn.Attributes.Add("barcode", barcode);
             aduitBtn.Attributes.Add("manid", manid);

@@ -31,16 +31,16 @@ namespace GARTALIN
             string range = auditrange.ToString();
             // The highest ITEMORDER among records with states=1 for this record, level and unit is
             // taken as the last completed step. MAX returns one row holding NULL when nothing is
-            // recorded yet, so the empty-string check keeps intNumi at 0.
+            // recorded yet, so the empty-string check keeps order at 0.
             string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
-            int intNumi = 0;
+            int order = 0;
             if (dtIno.Rows.Count >= 1 && dtIno.Rows[0][0].ToString() != "")
             {
                 // int.Parse assumes ITEMORDER holds whole numbers. A fractional or non-numeric
                 // value would throw here instead of being skipped.
-                intNumi = int.Parse(dtIno.Rows[0][0].ToString());
+                order = int.Parse(dtIno.Rows[0][0].ToString());
             }
 
 
@@ -49,25 +49,25 @@ namespace GARTALIN
             if (dtIno.Rows.Count > 0)
             {
                 // The next step is searched from last completed + 1 upward.
-                int TempstepNum = intNumi + 1;
+                int nextOrder = order + 1;
 
                 // MIN over ITEMORDER >= next with isusing=1 skips disabled steps. For example,
-                // with step 2 completed, step 3 disabled and step 4 in use, TempstepNum is 3 and
+                // with step 2 completed, step 3 disabled and step 4 in use, nextOrder is 3 and
                 // the result is 4.
-                string strTemp = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", TempstepNum, EscapeSql(dc), dtIno.Rows[0]["id"].ToString());
+                string strTemp = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextOrder, EscapeSql(dc), dtIno.Rows[0]["id"].ToString());
                 DataTable dtTTemp = GetDataSets(strTemp).Tables[0];
-                int TemsetpNum = 0;
-                // If no active step lies at or above TempstepNum, MIN returns NULL and TemsetpNum
+                int next = 0;
+                // If no active step lies at or above nextOrder, MIN returns NULL and next
                 // stays 0. The lookup below then searches for order 0. When no item has order 0,
                 // that lookup falls into the "审核已完成" branch.
                 if (dtTTemp.Rows.Count >= 1 && dtTTemp.Rows[0][0].ToString() != "")
                 {
-                    TemsetpNum = int.Parse(dtTTemp.Rows[0][0].ToString());
+                    next = int.Parse(dtTTemp.Rows[0][0].ToString());
                 }
 
                 // Only the first returned row is used. The step's id is what becomes the button's
                 // itemid once the reviewer is permitted.
-                string str2 = string.Format("select  a.audititemman, a.ItemName,a.id,p.AUDITRANGE,a.d_audititemman,a.flowrole,a.isshbm from AUDITITEM a left join AUDITPROCESSSET  p on a.AUDITTYPE=p.id where    a.ITEMORDER='{0}' and a.AUDITTYPE={1}", TemsetpNum, dtIno.Rows[0]["id"].ToString());
+                string str2 = string.Format("select  a.audititemman, a.ItemName,a.id,p.AUDITRANGE,a.d_audititemman,a.flowrole,a.isshbm from AUDITITEM a left join AUDITPROCESSSET  p on a.AUDITTYPE=p.id where    a.ITEMORDER='{0}' and a.AUDITTYPE={1}", next, dtIno.Rows[0]["id"].ToString());
                 DataTable dtI = GetDataSets(str2).Tables[0];
                 if (dtI.Rows.Count >= 1)
                 {
@@ -150,10 +150,10 @@ namespace GARTALIN
             string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
-            int intNumi = 0;
+            int order = 0;
             if (dtIno.Rows.Count >= 1 && dtIno.Rows[0][0].ToString() != "")
             {
-                intNumi = int.Parse(dtIno.Rows[0][0].ToString());
+                order = int.Parse(dtIno.Rows[0][0].ToString());
             }
 
 
@@ -161,17 +161,17 @@ namespace GARTALIN
             dtIno = GetDataSets(strParms).Tables[0];
             if (dtIno.Rows.Count > 0)
             {
-                int TempstepNum = intNumi + 1;
+                int nextOrder = order + 1;
 
-                string strTemp = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", TempstepNum, EscapeSql(dc), dtIno.Rows[0]["id"].ToString());
+                string strTemp = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextOrder, EscapeSql(dc), dtIno.Rows[0]["id"].ToString());
                 DataTable dtTTemp = GetDataSets(strTemp).Tables[0];
-                int TemsetpNum = 0;
+                int next = 0;
                 if (dtTTemp.Rows.Count >= 1 && dtTTemp.Rows[0][0].ToString() != "")
                 {
-                    TemsetpNum = int.Parse(dtTTemp.Rows[0][0].ToString());
+                    next = int.Parse(dtTTemp.Rows[0][0].ToString());
                 }
 
-                string str2 = string.Format("select  a.audititemman, a.ItemName,a.id,p.AUDITRANGE,a.d_audititemman,a.flowrole,a.isshbm from AUDITITEM a left join AUDITPROCESSSET  p on a.AUDITTYPE=p.id where    a.ITEMORDER='{0}' and a.AUDITTYPE={1}", TemsetpNum, dtIno.Rows[0]["id"].ToString());
+                string str2 = string.Format("select  a.audititemman, a.ItemName,a.id,p.AUDITRANGE,a.d_audititemman,a.flowrole,a.isshbm from AUDITITEM a left join AUDITPROCESSSET  p on a.AUDITTYPE=p.id where    a.ITEMORDER='{0}' and a.AUDITTYPE={1}", next, dtIno.Rows[0]["id"].ToString());
                 DataTable dtI = GetDataSets(str2).Tables[0];
                 if (dtI.Rows.Count >= 1)
                 {
@@ -189,19 +189,19 @@ namespace GARTALIN
 
                         // Step 1 further restricts the group to accounts listed for dzzid with
                         // dnzwid 1004 in UN_GHZW_VALUE.
-                        if (TemsetpNum == 1)
+                        if (next == 1)
                         {
                             stb.AppendFormat("select g.account_name id,u.account_fullusername name from u_account_group g  left join u_account u on u.account_name=g.account_name where g.group_name='{0}' and g.account_units='{1}' and  g.account_name in(select nameid id  from UN_GHZW_VALUE t  where dzzid='{2}' and dnzwid='1004')", EscapeSql(flowrole), EscapeSql(dc), EscapeSql(dzzid));
                             dtUserGroup = GetDataSets(stb.ToString()).Tables[0];
                         }
                         // Steps 2 and 3 use the same query, covering all group members of the
                         // unit.
-                        if (TemsetpNum == 2)
+                        if (next == 2)
                         {
                             stb.AppendFormat("select g.account_name id,u.account_fullusername name from u_account_group g   left join u_account u on u.account_name=g.account_name where g.account_units='{0}' and g.group_name='{1}'", EscapeSql(dc), EscapeSql(flowrole));
                             dtUserGroup = GetDataSets(stb.ToString()).Tables[0];
                         }
-                        if (TemsetpNum == 3)
+                        if (next == 3)
                         {
                             stb.AppendFormat("select g.account_name id,u.account_fullusername name from u_account_group g   left join u_account u on u.account_name=g.account_name where g.account_units='{0}' and g.group_name='{1}'", EscapeSql(dc), EscapeSql(flowrole));
                             dtUserGroup = GetDataSets(stb.ToString()).Tables[0];
@@ -254,10 +254,10 @@ namespace GARTALIN
             string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
-            int intNumi = 0;
+            int order = 0;
             if (dtIno.Rows.Count >= 1 && dtIno.Rows[0][0].ToString() != "")
             {
-                intNumi = int.Parse(dtIno.Rows[0][0].ToString());
+                order = int.Parse(dtIno.Rows[0][0].ToString());
             }
 
 
@@ -265,17 +265,17 @@ namespace GARTALIN
             dtIno = GetDataSets(strParms).Tables[0];
             if (dtIno.Rows.Count > 0)
             {
-                int TempstepNum = intNumi + 1;
+                int nextOrder = order + 1;
 
-                string strTemp = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", TempstepNum, EscapeSql(dc), dtIno.Rows[0]["id"].ToString());
+                string strTemp = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextOrder, EscapeSql(dc), dtIno.Rows[0]["id"].ToString());
                 DataTable dtTTemp = GetDataSets(strTemp).Tables[0];
-                int TemsetpNum = 0;
+                int next = 0;
                 if (dtTTemp.Rows.Count >= 1 && dtTTemp.Rows[0][0].ToString() != "")
                 {
-                    TemsetpNum = int.Parse(dtTTemp.Rows[0][0].ToString());
+                    next = int.Parse(dtTTemp.Rows[0][0].ToString());
                 }
 
-                string str2 = string.Format("select  a.audititemman, a.ItemName,a.id,p.AUDITRANGE,a.d_audititemman from AUDITITEM a left join AUDITPROCESSSET  p on a.AUDITTYPE=p.id where    a.ITEMORDER='{0}' and a.AUDITTYPE={1}", TemsetpNum, dtIno.Rows[0]["id"].ToString());
+                string str2 = string.Format("select  a.audititemman, a.ItemName,a.id,p.AUDITRANGE,a.d_audititemman from AUDITITEM a left join AUDITPROCESSSET  p on a.AUDITTYPE=p.id where    a.ITEMORDER='{0}' and a.AUDITTYPE={1}", next, dtIno.Rows[0]["id"].ToString());
                 DataTable dtI = GetDataSets(str2).Tables[0];
                 if (dtI.Rows.Count >= 1)
                 {
@@ -342,10 +342,10 @@ namespace GARTALIN
             string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
-            int intNumi = 0;
+            int order = 0;
             if (dtIno.Rows.Count >= 1 && dtIno.Rows[0][0].ToString() != "")
             {
-                intNumi = int.Parse(dtIno.Rows[0][0].ToString());
+                order = int.Parse(dtIno.Rows[0][0].ToString());
             }
 
 
@@ -360,17 +360,17 @@ namespace GARTALIN
 
             if (dtIno.Rows.Count > 0)
             {
-                int TempstepNum = intNumi + 1;
+                int nextOrder = order + 1;
 
-                string strTemp = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", TempstepNum, EscapeSql(dc), dtIno.Rows[0]["id"].ToString());
+                string strTemp = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextOrder, EscapeSql(dc), dtIno.Rows[0]["id"].ToString());
                 DataTable dtTTemp = GetDataSets(strTemp).Tables[0];
-                int TemsetpNum = 0;
+                int next = 0;
                 if (dtTTemp.Rows.Count >= 1 && dtTTemp.Rows[0][0].ToString() != "")
                 {
-                    TemsetpNum = int.Parse(dtTTemp.Rows[0][0].ToString());
+                    next = int.Parse(dtTTemp.Rows[0][0].ToString());
                 }
 
-                string str2 = string.Format("select  a.audititemman, a.ItemName,a.id,p.AUDITRANGE from AUDITITEM a left join AUDITPROCESSSET  p on a.AUDITTYPE=p.id where    a.ITEMORDER='{0}' and a.AUDITTYPE={1}", TemsetpNum, dtIno.Rows[0]["id"].ToString());
+                string str2 = string.Format("select  a.audititemman, a.ItemName,a.id,p.AUDITRANGE from AUDITITEM a left join AUDITPROCESSSET  p on a.AUDITTYPE=p.id where    a.ITEMORDER='{0}' and a.AUDITTYPE={1}", next, dtIno.Rows[0]["id"].ToString());
                 DataTable dtI = GetDataSets(str2).Tables[0];
                 if (dtI.Rows.Count > 0)
                 {
@@ -405,7 +405,7 @@ namespace GARTALIN
             hidStepSHList.Value = stepsh.ToString().TrimEnd(',') + " ]";
             // hidStepSHcurrent holds the last completed order, not the next step. It is 0 when no
             // approval is recorded.
-            hidStepSHcurrent.Value = intNumi.ToString();
+            hidStepSHcurrent.Value = order.ToString();
             aduitBtn.Attributes.Add("onclick", string.Format("return AssayAudit('{0}'); return false;", aduitTtile));
             aduitBtn.Attributes.Add("itemid", itemid);
             aduitBtn.Attributes.Add("range", range);
@@ -428,10 +428,10 @@ namespace GARTALIN
             string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
-            int intNumi = 0;
+            int order = 0;
             if (dtIno.Rows.Count >= 1 && dtIno.Rows[0][0].ToString() != "")
             {
-                intNumi = int.Parse(dtIno.Rows[0][0].ToString());
+                order = int.Parse(dtIno.Rows[0][0].ToString());
             }
 
 
@@ -448,7 +448,7 @@ namespace GARTALIN
                 GetAuditData(stepsh, dc, barcode, auditrange, dtIno.Rows[0]["id"].ToString());
             }
             hidStepSHList.Value = stepsh.ToString().TrimEnd(',') + " ]";
-            hidStepSHcurrent.Value = intNumi.ToString();
+            hidStepSHcurrent.Value = order.ToString();
 
         }
 
@@ -469,10 +469,10 @@ namespace GARTALIN
             string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
-            int intNumi = 0;
+            int order = 0;
             if (dtIno.Rows.Count >= 1 && dtIno.Rows[0][0].ToString() != "")
             {
-                intNumi = int.Parse(dtIno.Rows[0][0].ToString());
+                order = int.Parse(dtIno.Rows[0][0].ToString());
             }
 
 
@@ -489,7 +489,7 @@ namespace GARTALIN
                 GetAuditData(stepsh, dc, barcode, auditrange, dtIno.Rows[0]["id"].ToString(), shbmid, manid);
             }
             hidStepSHList.Value = stepsh.ToString().TrimEnd(',') + " ]";
-            hidStepSHcurrent.Value = intNumi.ToString();
+            hidStepSHcurrent.Value = order.ToString();
 
         }
 
@@ -509,10 +509,10 @@ namespace GARTALIN
             string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
-            int intNumi = 0;
+            int order = 0;
             if (dtIno.Rows.Count >= 1 && dtIno.Rows[0][0].ToString() != "")
             {
-                intNumi = int.Parse(dtIno.Rows[0][0].ToString());
+                order = int.Parse(dtIno.Rows[0][0].ToString());
             }
 
 
@@ -529,7 +529,7 @@ namespace GARTALIN
                 GetAuditDataMeet(stepsh, dc, barcode, auditrange, dtIno.Rows[0]["id"].ToString(), shbmid, shr, manid);
             }
             hidStepSHList.Value = stepsh.ToString().TrimEnd(',') + " ]";
-            hidStepSHcurrent.Value = intNumi.ToString();
+            hidStepSHcurrent.Value = order.ToString();
 
         }
 
@@ -549,10 +549,10 @@ namespace GARTALIN
             string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
-            int intNumi = 0;
+            int order = 0;
             if (dtIno.Rows.Count >= 1 && dtIno.Rows[0][0].ToString() != "")
             {
-                intNumi = int.Parse(dtIno.Rows[0][0].ToString());
+                order = int.Parse(dtIno.Rows[0][0].ToString());
             }
 
 
@@ -567,7 +567,7 @@ namespace GARTALIN
                 GetAuditDataByKQ(stepsh, dc, barcode, auditrange, dtIno.Rows[0]["id"].ToString(), shbmid, manid);
             }
             hidStepSHList.Value = stepsh.ToString().TrimEnd(',') + " ]";
-            hidStepSHcurrent.Value = intNumi.ToString();
+            hidStepSHcurrent.Value = order.ToString();
 
         }
 
@@ -589,10 +589,10 @@ namespace GARTALIN
             string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
-            int intNumi = 0;
+            int order = 0;
             if (dtIno.Rows.Count >= 1 && dtIno.Rows[0][0].ToString() != "")
             {
-                intNumi = int.Parse(dtIno.Rows[0][0].ToString());
+                order = int.Parse(dtIno.Rows[0][0].ToString());
             }
 
 
@@ -609,7 +609,7 @@ namespace GARTALIN
                 GetAuditDataByGHPYPX(stepsh, dc, barcode, auditrange, dtIno.Rows[0]["id"].ToString(), shbmid, shghzzbm, shdzzbm, manid);
             }
             hidStepSHList.Value = stepsh.ToString().TrimEnd(',') + " ]";
-            hidStepSHcurrent.Value = intNumi.ToString();
+            hidStepSHcurrent.Value = order.ToString();
 
         }
 
@@ -633,10 +633,10 @@ namespace GARTALIN
             string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
-            int intNumi = 0;
+            int order = 0;
             if (dtIno.Rows.Count >= 1 && dtIno.Rows[0][0].ToString() != "")
             {
-                intNumi = int.Parse(dtIno.Rows[0][0].ToString());
+                order = int.Parse(dtIno.Rows[0][0].ToString());
             }
 
 
@@ -651,7 +651,7 @@ namespace GARTALIN
                 GetAuditDataByDJZBSJ(stepsh, dc, barcode, auditrange, dtIno.Rows[0]["id"].ToString(), shbmid, shghzzbm, shdzzbm, manid);
             }
             hidStepSHList.Value = stepsh.ToString().TrimEnd(',') + " ]";
-            hidStepSHcurrent.Value = intNumi.ToString();
+            hidStepSHcurrent.Value = order.ToString();
 
         }
 
@@ -670,10 +670,10 @@ namespace GARTALIN
             string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
-            int intNumi = 0;
+            int order = 0;
             if (dtIno.Rows.Count >= 1 && dtIno.Rows[0][0].ToString() != "")
             {
-                intNumi = int.Parse(dtIno.Rows[0][0].ToString());
+                order = int.Parse(dtIno.Rows[0][0].ToString());
             }
 
 
@@ -689,7 +689,7 @@ namespace GARTALIN
                 GetAuditDataByGHKNBF(stepsh, dc, barcode, auditrange, dtIno.Rows[0]["id"].ToString(), dzzid);
             }
             hidStepSHList.Value = stepsh.ToString().TrimEnd(',') + " ]";
-            hidStepSHcurrent.Value = intNumi.ToString();
+            hidStepSHcurrent.Value = order.ToString();
 
         }
 
@@ -709,10 +709,10 @@ namespace GARTALIN
             string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
-            int intNumi = 0;
+            int order = 0;
             if (dtIno.Rows.Count >= 1 && dtIno.Rows[0][0].ToString() != "")
             {
-                intNumi = int.Parse(dtIno.Rows[0][0].ToString());
+                order = int.Parse(dtIno.Rows[0][0].ToString());
             }
 
 
@@ -727,7 +727,7 @@ namespace GARTALIN
                 GetAuditDataByTravel(stepsh, dc, barcode, auditrange, dtIno.Rows[0]["id"].ToString(), shbmid, manid);
             }
             hidStepSHList.Value = stepsh.ToString().TrimEnd(',') + " ]";
-            hidStepSHcurrent.Value = intNumi.ToString();
+            hidStepSHcurrent.Value = order.ToString();
 
         }
 
@@ -748,10 +748,10 @@ namespace GARTALIN
             string str = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataTable dtIno = GetDataSets(str).Tables[0];
 
-            int intNumi = 0;
+            int order = 0;
             if (dtIno.Rows.Count >= 1 && dtIno.Rows[0][0].ToString() != "")
             {
-                intNumi = int.Parse(dtIno.Rows[0][0].ToString());
+                order = int.Parse(dtIno.Rows[0][0].ToString());
             }
 
 
@@ -768,7 +768,7 @@ namespace GARTALIN
                 GetAuditDataLender(stepsh, dc, barcode, auditrange, dtIno.Rows[0]["id"].ToString(), shbmid, shuserid);
             }
             hidStepSHList.Value = stepsh.ToString().TrimEnd(',') + " ]";
-            hidStepSHcurrent.Value = intNumi.ToString();
+            hidStepSHcurrent.Value = order.ToString();
 
         }
     }

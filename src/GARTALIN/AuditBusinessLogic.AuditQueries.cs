@@ -22,7 +22,7 @@ namespace GARTALIN
             StringBuilder sb;
             string ReceiveMan = "";
             int sorts = 0;
-            DataTable areader = new DataTable();
+            DataTable dtyuan = new DataTable();
             if (dt.Rows.Count > 0)
             {
                 foreach (DataRow dr in dt.Rows)
@@ -55,20 +55,20 @@ namespace GARTALIN
                         if (sorts == 1)
                         {
                             sbUser.AppendFormat(@"select g.account_name id,u.account_fullusername name from u_account_group g  left join u_account u on u.account_name=g.account_name where g.group_name='{0}' and g.account_units='{1}' and  g.account_name in(select nameid id  from UN_GHZW_VALUE t  where dzzid='{2}' and dnzwid='1004')", EscapeSql(flowrole), EscapeSql(dc), EscapeSql(dzzid));
-                            areader = GetDataSets(sbUser.ToString()).Tables[0];
+                            dtyuan = GetDataSets(sbUser.ToString()).Tables[0];
                         }
                         if (sorts == 2)
                         {
                             sbUser.AppendFormat(@"select g.account_name id,u.account_fullusername name from u_account_group g   left join u_account u on u.account_name=g.account_name where g.account_units='{0}' and g.group_name='{1}'", EscapeSql(dc), EscapeSql(flowrole));
-                            areader = GetDataSets(sbUser.ToString()).Tables[0];
+                            dtyuan = GetDataSets(sbUser.ToString()).Tables[0];
                         }
                         if (sorts == 3)
                         {
                             sbUser.AppendFormat(@"select g.account_name id,u.account_fullusername name from u_account_group g   left join u_account u on u.account_name=g.account_name where g.account_units='{0}' and g.group_name='{1}'", EscapeSql(dc), EscapeSql(flowrole));
-                            areader = GetDataSets(sbUser.ToString()).Tables[0];
+                            dtyuan = GetDataSets(sbUser.ToString()).Tables[0];
                         }
                         sb = new StringBuilder();
-                        foreach (DataRow dr2 in areader.Rows)
+                        foreach (DataRow dr2 in dtyuan.Rows)
                         {
                             if (ListContainsId(ReceiveMan, dr2["id"].ToString()))
                             {
@@ -97,7 +97,7 @@ namespace GARTALIN
             string[] userStr;
 
             StringBuilder sb, sb2;
-            DataTable areader = null;
+            DataTable dtyuan = null;
             if (dt.Rows.Count > 0)
             {
                 foreach (DataRow dr in dt.Rows)
@@ -128,12 +128,12 @@ namespace GARTALIN
                             string shbmids = "";
                             string flowrole = dr["flowrole"].ToString();
                             string sbsql = string.Format("select GetOtherSHRByUserid('{0}','{1}') from dual", EscapeSql(manid), EscapeSql(flowrole));
-                            areader = GetDataSets(sbsql).Tables[0];
-                            if (areader.Rows.Count > 0 && !string.IsNullOrEmpty(areader.Rows[0][0].ToString()))
+                            dtyuan = GetDataSets(sbsql).Tables[0];
+                            if (dtyuan.Rows.Count > 0 && !string.IsNullOrEmpty(dtyuan.Rows[0][0].ToString()))
                             {
                                 sb = new StringBuilder();
                                 string otherSHR = "";
-                                otherSHR = areader.Rows[0][0].ToString();
+                                otherSHR = dtyuan.Rows[0][0].ToString();
                                 DataTable dtName = this.GetDataSets(string.Format(@"select a.name   from U_RS_BASICINFO a where a.man_id='{0}' ", EscapeSql(otherSHR))).Tables[0];
                                 if (dtName.Rows.Count > 0)
                                 {
@@ -155,11 +155,11 @@ namespace GARTALIN
                                     {
                                         shbmids = dtShbmids.Rows[shbmidsI]["department_code"].ToString();
                                         sbsql = string.Format(@"select a.name   from U_RS_BASICINFO a where a.man_id in ({0}) and a.department_code = '{1}'", sb2.ToString().TrimEnd(','), EscapeSql(shbmids));
-                                        areader = GetDataSets(sbsql).Tables[0];
-                                        if (areader.Rows.Count > 0)
+                                        dtyuan = GetDataSets(sbsql).Tables[0];
+                                        if (dtyuan.Rows.Count > 0)
                                         {
                                             sb = new StringBuilder();
-                                            foreach (DataRow dr2 in areader.Rows)
+                                            foreach (DataRow dr2 in dtyuan.Rows)
                                             {
                                                 sb.AppendFormat("{0},", dr2[0].ToString());
                                             }
@@ -177,16 +177,16 @@ namespace GARTALIN
                                 //获取当前部门领导的上级
                                 sb = new StringBuilder();
                                 string sbsql = string.Format("select GetSHRByFlow('{0}','{1}') from dual", EscapeSql(manid), EscapeSql(dr["flowrole"].ToString()));
-                                areader = GetDataSets(sbsql).Tables[0];
-                                if (areader.Rows.Count > 0)
+                                dtyuan = GetDataSets(sbsql).Tables[0];
+                                if (dtyuan.Rows.Count > 0)
                                 {
-                                    string SecManid = areader.Rows[0][0].ToString();
+                                    string SecManid = dtyuan.Rows[0][0].ToString();
                                     string name = SecManid.TrimEnd(';');
                                     sbsql = string.Format("select GetUserNameByID('{0}') from dual", EscapeSql(name));
-                                    areader = GetDataSets(sbsql).Tables[0];
-                                    if (areader.Rows.Count > 0)
+                                    dtyuan = GetDataSets(sbsql).Tables[0];
+                                    if (dtyuan.Rows.Count > 0)
                                     {
-                                        name = areader.Rows[0][0].ToString();
+                                        name = dtyuan.Rows[0][0].ToString();
                                     }
                                     sb.AppendFormat("{0},", name);
                                 }
@@ -196,9 +196,9 @@ namespace GARTALIN
                             {
                                 StringBuilder sbUser = new StringBuilder();
                                 sbUser.AppendFormat(@"select a.name   from U_RS_BASICINFO a where a.man_id in ({0}) ", sb2.ToString().TrimEnd(','));
-                                areader = GetDataSets(sbUser.ToString()).Tables[0];
+                                dtyuan = GetDataSets(sbUser.ToString()).Tables[0];
                                 sb = new StringBuilder();
-                                foreach (DataRow dr2 in areader.Rows)
+                                foreach (DataRow dr2 in dtyuan.Rows)
                                 {
                                     sb.AppendFormat("{0},", dr2[0].ToString());
                                 }
@@ -227,7 +227,7 @@ namespace GARTALIN
             string[] userStr;
 
             StringBuilder sb;
-            DataTable areader = null;
+            DataTable dtyuan = null;
             if (dt.Rows.Count > 0)
             {
                 foreach (DataRow dr in dt.Rows)
@@ -251,21 +251,21 @@ namespace GARTALIN
                             sb.AppendFormat("'{0}',", EscapeSql(user));
                         }
                         string isshbm = dr["isshbm"].ToString();
-                        areader = new DataTable();
+                        dtyuan = new DataTable();
                         if (isshbm == "1")
                         {
                             StringBuilder sbUser = new StringBuilder();
                             sbUser.AppendFormat(@"select a.name,a.man_id   from U_RS_BASICINFO a where a.man_id in ({0}) and (a.department_code like '{1}%' ) ", sb.ToString().TrimEnd(','), EscapeSql(shbmid.Substring(0, 2)));
-                            areader = GetDataSets(sbUser.ToString()).Tables[0];
+                            dtyuan = GetDataSets(sbUser.ToString()).Tables[0];
                         }
                         else if (isshbm == "2")
                         {
                             StringBuilder sbUser = new StringBuilder();
                             sbUser.AppendFormat(@"select a.name,a.man_id   from U_RS_BASICINFO a where a.man_id in ({0})", sb.ToString().TrimEnd(','));
-                            areader = GetDataSets(sbUser.ToString()).Tables[0];
+                            dtyuan = GetDataSets(sbUser.ToString()).Tables[0];
                         }
                         sb = new StringBuilder();
-                        foreach (DataRow dr2 in areader.Rows)
+                        foreach (DataRow dr2 in dtyuan.Rows)
                         {
                             if (dr["shrsh"].ToString() == dr2[0].ToString())
                             {

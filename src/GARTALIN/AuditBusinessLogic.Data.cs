@@ -754,15 +754,15 @@ namespace GARTALIN
                 new OracleParameter(":account_name", OracleType.NVarChar)
             };
             parameter[0].Value = UserName;
-            DataTable oo = GetDataTable(str, parameter);
-            if (oo.Rows.Count > 0)
-                return oo.Rows[0]["username"].ToString();
+            DataTable dt = GetDataTable(str, parameter);
+            if (dt.Rows.Count > 0)
+                return dt.Rows[0]["username"].ToString();
             else
                 return "";
         }
         public string GetUserNames(string UserNames)
         {
-            string a = "";
+            string fullNames = "";
             string[] names = UserNames.Split(',');
             string[] holders = new string[names.Length];
             OracleParameter[] parameter = new OracleParameter[names.Length];
@@ -773,18 +773,18 @@ namespace GARTALIN
                 parameter[i].Value = names[i];
             }
             string str = string.Format("select account_fullusername as username from u_account  where  account_name in  ({0})", string.Join(",", holders));
-            DataTable oo = GetDataTable(str, parameter);
-            if (oo.Rows.Count > 0)
+            DataTable dt = GetDataTable(str, parameter);
+            if (dt.Rows.Count > 0)
             {
-                string ab = "";
-                foreach (DataRow dr in oo.Rows)
+                string separator = "";
+                foreach (DataRow dr in dt.Rows)
                 {
-                    a += ab + dr["username"].ToString();
-                    ab = ",";
+                    fullNames += separator + dr["username"].ToString();
+                    separator = ",";
                 }
 
             }
-            return a;
+            return fullNames;
         }
 
     }

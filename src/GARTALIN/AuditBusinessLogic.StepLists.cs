@@ -572,10 +572,10 @@ namespace GARTALIN
             DataTable tempDT = GetDataSets(sql).Tables[0];
             string[] shrarrays;
             StringBuilder sbshr,sbman;
-            // tcjl holds the step's order number. For "1" steps it selects the lookup: order 1
+            // sorts holds the step's order number. For "1" steps it selects the lookup: order 1
             // uses the department hierarchy, order 2 the shghzzbm organisation, and order 3 the
             // shdzzbm organisation.
-            int tcjl=0;
+            int sorts=0;
             DataTable dtyuan = null;
             if (dtUserName.Rows.Count > 0)
             {
@@ -584,7 +584,7 @@ namespace GARTALIN
                 {
                     // Convert.ToInt32 throws on a non-numeric itemorder, so the whole list fails
                     // rather than skipping the step.
-                    tcjl = Convert.ToInt32(drUserName["itemorder"].ToString());
+                    sorts = Convert.ToInt32(drUserName["itemorder"].ToString());
                     sbshr = new StringBuilder();
                     strJson.Append("{");
 
@@ -614,7 +614,7 @@ namespace GARTALIN
                             StringBuilder sbsql = new StringBuilder();
                             string depid = "";
 
-                            if (tcjl == 1)
+                            if (sorts == 1)
                             {
                                 // Step 1 has no delegation check. It searches upward from shbmid
                                 // and takes the nearest department that has a configured reviewer.
@@ -643,7 +643,7 @@ namespace GARTALIN
                                     }
                                 }
                             }
-                            if (tcjl == 2)
+                            if (sorts == 2)
                             {
                                 // Step 2 takes the holder of position '1004' in organisation
                                 // shghzzbm. The configured reviewer ids are ignored here.
@@ -660,7 +660,7 @@ namespace GARTALIN
                                    
                                 }
                             }
-                            if (tcjl == 3)
+                            if (sorts == 3)
                             {
                                 // Step 3 takes the holder of position '23001' in organisation
                                 // shdzzbm. The configured reviewer ids are ignored here.
@@ -706,14 +706,14 @@ namespace GARTALIN
             DataTable tempDT = GetDataSets(sql).Tables[0];
             string[] shrarrays;
             StringBuilder sbshr, sbman;
-            int tcjl = 0;
+            int sorts = 0;
             DataTable dtyuan = null;
             if (dtUserName.Rows.Count > 0)
             {
                 DataRow[] drTemp;
                 foreach (DataRow drUserName in dtUserName.Rows)
                 {
-                    tcjl = Convert.ToInt32(drUserName["itemorder"].ToString());
+                    sorts = Convert.ToInt32(drUserName["itemorder"].ToString());
                     sbshr = new StringBuilder();
                     strJson.Append("{");
 

@@ -785,10 +785,10 @@ namespace GARTALIN
             dt = this.TableToSort(dt, sort);
             DataRow dr;
 
-            List<string> list1 = new List<string>();
+            List<string> columnNames = new List<string>();
             for (int j = 0; j < ColCount; j++)
             {
-                list1.Add(dt.Columns[j].ColumnName.ToLower());
+                columnNames.Add(dt.Columns[j].ColumnName.ToLower());
             }
 
             for (int i = 0; i < RowCount; i++)
@@ -797,7 +797,7 @@ namespace GARTALIN
                 dr = dt.Rows[i];
                 for (int j = 0; j < ColCount; j++)
                 {
-                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], dr[j].ToString().Replace("\r", "").Replace("\n", "").Replace("\\", "/").Replace("\t", "\\t").Replace("\"", "\\u0022"));
+                    jsons.AppendFormat("\"{0}\":\"{1}\"", columnNames[j], dr[j].ToString().Replace("\r", "").Replace("\n", "").Replace("\\", "/").Replace("\t", "\\t").Replace("\"", "\\u0022"));
                     if (j < ColCount2)
                     {
                         jsons.Append(",");
@@ -828,10 +828,10 @@ namespace GARTALIN
             dt = this.TableToSort(dt, sort);
             DataRow dr;
 
-            List<string> list1 = new List<string>();
+            List<string> columnNames = new List<string>();
             for (int j = 0; j < ColCount; j++)
             {
-                list1.Add(dt.Columns[j].ColumnName);
+                columnNames.Add(dt.Columns[j].ColumnName);
             }
 
             for (int i = 0; i < RowCount; i++)
@@ -840,7 +840,7 @@ namespace GARTALIN
                 dr = dt.Rows[i];
                 for (int j = 0; j < ColCount; j++)
                 {
-                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], JsonValue(dr[j]));
+                    jsons.AppendFormat("\"{0}\":\"{1}\"", columnNames[j], JsonValue(dr[j]));
                     if (j < ColCount2)
                     {
                         jsons.Append(",");
@@ -859,10 +859,10 @@ namespace GARTALIN
         private string ToJsons(DataTable dt, int RowCount, int RowCount2, int ColCount, int ColCount2, StringBuilder jsons)
         {
             DataRow dr;
-            List<string> list1 = new List<string>();
+            List<string> columnNames = new List<string>();
             for (int j = 0; j < ColCount; j++)
             {
-                list1.Add(dt.Columns[j].ColumnName.ToLower());
+                columnNames.Add(dt.Columns[j].ColumnName.ToLower());
             }
             for (int i = 0; i < RowCount; i++)
             {
@@ -870,7 +870,7 @@ namespace GARTALIN
                 dr = dt.Rows[i];
                 for (int j = 0; j < ColCount; j++)
                 {
-                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], JsonValue(dr[j]));
+                    jsons.AppendFormat("\"{0}\":\"{1}\"", columnNames[j], JsonValue(dr[j]));
                     if (j < ColCount2)
                     {
                         jsons.Append(",");
@@ -902,16 +902,16 @@ namespace GARTALIN
             dt = this.TableToSort(dt, sort);
             DataRow dr;
 
-            List<string> list1 = new List<string>();
+            List<string> columnNames = new List<string>();
             for (int j = 0; j < ColCount; j++)
             {
                 if (type == 1)
                 {
-                    list1.Add(dt.Columns[j].ColumnName.ToLower());
+                    columnNames.Add(dt.Columns[j].ColumnName.ToLower());
                 }
                 else
                 {
-                    list1.Add(dt.Columns[j].ColumnName);
+                    columnNames.Add(dt.Columns[j].ColumnName);
                 }
             }
 
@@ -921,7 +921,7 @@ namespace GARTALIN
                 dr = dt.Rows[i];
                 for (int j = 0; j < ColCount; j++)
                 {
-                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], JsonValue(dr[j]));
+                    jsons.AppendFormat("\"{0}\":\"{1}\"", columnNames[j], JsonValue(dr[j]));
                     if (j < ColCount2)
                     {
                         jsons.Append(",");
@@ -960,28 +960,28 @@ namespace GARTALIN
 
             DataRow dr;
 
-            List<string> list1 = new List<string>();
-            List<string> list2 = new List<string>();
+            List<string> columnNames = new List<string>();
+            List<string> subColumnNames = new List<string>();
             for (int j = 0; j < ColCount; j++)
             {
                 if (type == 1)
                 {
-                    list1.Add(dt.Columns[j].ColumnName.ToLower());
+                    columnNames.Add(dt.Columns[j].ColumnName.ToLower());
                 }
                 else
                 {
-                    list1.Add(dt.Columns[j].ColumnName);
+                    columnNames.Add(dt.Columns[j].ColumnName);
                 }
             }
             for (int j = 0; j < ColCountsub; j++)
             {
                 if (type == 1)
                 {
-                    list2.Add(dtsub.Columns[j].ColumnName.ToLower());
+                    subColumnNames.Add(dtsub.Columns[j].ColumnName.ToLower());
                 }
                 else
                 {
-                    list2.Add(dtsub.Columns[j].ColumnName);
+                    subColumnNames.Add(dtsub.Columns[j].ColumnName);
                 }
             }
 
@@ -991,7 +991,7 @@ namespace GARTALIN
                 dr = dt.Rows[i];
                 for (int j = 0; j < ColCount; j++)
                 {
-                    jsons.AppendFormat("\"{0}\":\"{1}\"", list1[j], JsonValue(dr[j]));
+                    jsons.AppendFormat("\"{0}\":\"{1}\"", columnNames[j], JsonValue(dr[j]));
                     jsons.Append(",");
                 }
 
@@ -1002,7 +1002,7 @@ namespace GARTALIN
                     dr = dtsub.Rows[k];
                     for (int j = 0; j < ColCountsub; j++)
                     {
-                        jsons.AppendFormat("\"{0}\":\"{1}\"", list2[j], JsonValue(dr[j]));
+                        jsons.AppendFormat("\"{0}\":\"{1}\"", subColumnNames[j], JsonValue(dr[j]));
                         if (j < ColCount2sub)
                         {
                             jsons.Append(",");

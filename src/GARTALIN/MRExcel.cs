@@ -32,7 +32,6 @@ namespace GARTALIN
             get {return _ExcelState;}
             set { _ExcelState = value; }
         }
-        private static string agss;
 
         /// <summary>
         /// 构造函数
@@ -240,11 +239,11 @@ namespace GARTALIN
         /// <summary>
         /// 导出
         /// </summary>
-        protected void ToExport(int cos)
+        protected void ToExport(int index)
         {
             // Same as ToExport(), but the given 1-based sheet index becomes the active sheet in
             // the saved file.
-            worksheet = (MyExcel._Worksheet)m_objSheets.get_Item(cos );
+            worksheet = (MyExcel._Worksheet)m_objSheets.get_Item(index);
             worksheet.Activate();
             #region 不显示Excel
             excel.Visible = false;
