@@ -149,7 +149,7 @@ namespace GARTALIN
                     {
                         //具备权限
                         string sql1 = "";
-                        string sql2 = "";
+                        string dptCode = "";
                         DataTable otherData1 = null;
                         if (newData.Rows[0]["ISSHBM"].ToString() == "1")
                         {
@@ -191,9 +191,9 @@ namespace GARTALIN
                                 {
                                     for (int i = 0; i < deptdat.Rows.Count; i++)
                                     {
-                                        sql2 = deptdat.Rows[i]["department_code"].ToString();
+                                        dptCode = deptdat.Rows[i]["department_code"].ToString();
 
-                                        sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", EscapeSql(userid), sql2);
+                                        sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", EscapeSql(userid), dptCode);
                                         otherData1 = this.GetDataSets(sql1).Tables[0];
                                         if (otherData1.Rows.Count > 0)
                                         {
@@ -461,7 +461,7 @@ namespace GARTALIN
                         DataTable otherData1 = null;
                         if (newData.Rows[0]["ISSHBM"].ToString() == "1")
                         {
-                            string sql2 = "";
+                            string dptCode = "";
                             string flowName = newData.Rows[0]["flowrole"].ToString();
                             sql1 = string.Format("select GetOtherSHRByUserid('{0}','{1}') from dual", EscapeSql(manid), flowName);
                             otherData1 = this.GetDataSets(sql1).Tables[0];
@@ -498,9 +498,9 @@ namespace GARTALIN
                                 {
                                     for (int i = 0; i < deptdat.Rows.Count; i++)
                                     {
-                                        sql2 = deptdat.Rows[i]["department_code"].ToString();
+                                        dptCode = deptdat.Rows[i]["department_code"].ToString();
 
-                                        string otherSql1 = string.Format("select a.man_id   from U_RS_BASICINFO a where a.man_id in ({0}) and a.department_code = '{1}'", deptIdSt.ToString().TrimEnd(','), sql2);
+                                        string otherSql1 = string.Format("select a.man_id   from U_RS_BASICINFO a where a.man_id in ({0}) and a.department_code = '{1}'", deptIdSt.ToString().TrimEnd(','), dptCode);
                                         DataTable deptTable = this.GetDataSets(otherSql1).Tables[0];
                                         // When this department has any of the listed approvers,
                                         // only those people may approve. If userid is not among
@@ -517,7 +517,7 @@ namespace GARTALIN
                                             {
                                                 break;
                                             }
-                                            sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", EscapeSql(userid), sql2);
+                                            sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", EscapeSql(userid), dptCode);
                                             otherData1 = this.GetDataSets(sql1).Tables[0];
                                             if (otherData1.Rows.Count > 0)
                                             {
@@ -534,7 +534,7 @@ namespace GARTALIN
                                         
                                         // Reached only when this department has no listed
                                         // approvers. Then any member of the department qualifies.
-                                        sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", EscapeSql(userid), sql2);
+                                        sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", EscapeSql(userid), dptCode);
                                         otherData1 = this.GetDataSets(sql1).Tables[0];
                                         if (otherData1.Rows.Count > 0)
                                         {
@@ -649,7 +649,7 @@ namespace GARTALIN
                         //具备权限
                         string sql1 = "";
                         DataTable otherData1 = null;
-                        string sql2 = "";
+                        string dptCode = "";
                         StringBuilder strTemp = new StringBuilder();
                         if (newData.Rows[0]["ISSHBM"].ToString() == "1")
                         {
@@ -675,8 +675,8 @@ namespace GARTALIN
                                 {
                                     for (int i = 0; i < deptdat.Rows.Count; i++)
                                     {
-                                        sql2 = deptdat.Rows[i]["department_code"].ToString();
-                                        string otherSql1 = string.Format("select a.man_id   from U_RS_BASICINFO a where a.man_id in ({0}) and a.department_code = '{1}'", deptIdSt.ToString().TrimEnd(','), sql2);
+                                        dptCode = deptdat.Rows[i]["department_code"].ToString();
+                                        string otherSql1 = string.Format("select a.man_id   from U_RS_BASICINFO a where a.man_id in ({0}) and a.department_code = '{1}'", deptIdSt.ToString().TrimEnd(','), dptCode);
                                         DataTable deptTable = this.GetDataSets(otherSql1).Tables[0];
                                         if (deptTable.Rows.Count > 0)
                                         {
@@ -692,7 +692,7 @@ namespace GARTALIN
                                                 break;
                                             }
                                             //符合审核人员
-                                            sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", EscapeSql(userid), sql2);
+                                            sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", EscapeSql(userid), dptCode);
                                             otherData1 = this.GetDataSets(sql1).Tables[0];
                                             if (otherData1.Rows.Count > 0)
                                             {
@@ -703,7 +703,7 @@ namespace GARTALIN
                                             }
                                             continue;
                                         }
-                                        sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", EscapeSql(userid), sql2);
+                                        sql1 = string.Format("select a.name   from U_RS_BASICINFO a where a.man_id ='{0}' and a.department_code = '{1}'", EscapeSql(userid), dptCode);
                                         otherData1 = this.GetDataSets(sql1).Tables[0];
                                         if (otherData1.Rows.Count > 0)
                                         {

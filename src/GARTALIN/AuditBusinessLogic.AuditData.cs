@@ -173,12 +173,12 @@ namespace GARTALIN
                             //获取此业务的下一流程号
                             string sql3 = "select min(ITEMORDER) from AUDITITEM where  ITEMORDER>=" + nextOrder + " and isusing=1 and account_units='" + dc + "' and AUDITTYPE=" + dst.Tables[0].Rows[0]["id"].ToString();
                             DataSet dsv = GetDataSets(sql3);
-                            int iv = 0;
+                            int next = 0;
                             if (dsv.Tables[0].Rows.Count >= 1 && dsv.Tables[0].Rows[0][0].ToString() != "")
                             {
-                                iv = int.Parse(dsv.Tables[0].Rows[0][0].ToString());
+                                next = int.Parse(dsv.Tables[0].Rows[0][0].ToString());
                             }
-                            string sql4 = "select a.*,p.AUDITRANGE from AUDITITEM a left join AUDITPROCESSSET p on a.AUDITTYPE=p.id where a.ITEMORDER=" + iv + " and a.AUDITTYPE=" + dst.Tables[0].Rows[0]["id"].ToString() + " ";
+                            string sql4 = "select a.*,p.AUDITRANGE from AUDITITEM a left join AUDITPROCESSSET p on a.AUDITTYPE=p.id where a.ITEMORDER=" + next + " and a.AUDITTYPE=" + dst.Tables[0].Rows[0]["id"].ToString() + " ";
                             DataSet dsx = GetDataSets(sql4);
                             if (dsx.Tables[0].Rows.Count >= 1)
                             {
@@ -250,12 +250,12 @@ namespace GARTALIN
                             int nextOrder = count + 1;
                             string sql3 = "select min(ITEMORDER) from AUDITITEM where  ITEMORDER>=" + nextOrder + " and isusing=1 and account_units='" + dc + "' and AUDITTYPE=" + dst.Tables[0].Rows[0]["id"].ToString();
                             DataSet dsv = GetDataSets(sql3);
-                            int iv = 0;
+                            int next = 0;
                             if (dsv.Tables[0].Rows.Count >= 1 && dsv.Tables[0].Rows[0][0].ToString() != "")
                             {
-                                iv = int.Parse(dsv.Tables[0].Rows[0][0].ToString());
+                                next = int.Parse(dsv.Tables[0].Rows[0][0].ToString());
                             }
-                            string sql4 = "select a.*,p.AUDITRANGE from AUDITITEM a left join AUDITPROCESSSET p on a.AUDITTYPE=p.id where a.ITEMORDER=" + iv + " and a.AUDITTYPE=" + dst.Tables[0].Rows[0]["id"].ToString() + " ";
+                            string sql4 = "select a.*,p.AUDITRANGE from AUDITITEM a left join AUDITPROCESSSET p on a.AUDITTYPE=p.id where a.ITEMORDER=" + next + " and a.AUDITTYPE=" + dst.Tables[0].Rows[0]["id"].ToString() + " ";
                             DataSet dsx = GetDataSets(sql4);
                             if (dsx.Tables[0].Rows.Count >= 1)
                             {
@@ -414,12 +414,12 @@ namespace GARTALIN
                             //获取此业务的下一流程号
                             string sql3 = "select min(ITEMORDER) from AUDITITEM where  ITEMORDER>=" + nextOrder + " and isusing=1 and account_units='" + dc + "' and AUDITTYPE=" + dst.Tables[0].Rows[0]["id"].ToString();
                             DataSet dsv = GetDataSets(sql3);
-                            int iv = 0;
+                            int next = 0;
                             if (dsv.Tables[0].Rows.Count >= 1 && dsv.Tables[0].Rows[0][0].ToString() != "")
                             {
-                                iv = int.Parse(dsv.Tables[0].Rows[0][0].ToString());
+                                next = int.Parse(dsv.Tables[0].Rows[0][0].ToString());
                             }
-                            string sql4 = "select a.*,p.AUDITRANGE from AUDITITEM a left join AUDITPROCESSSET p on a.AUDITTYPE=p.id where a.ITEMORDER=" + iv + " and a.AUDITTYPE=" + dst.Tables[0].Rows[0]["id"].ToString() + " ";
+                            string sql4 = "select a.*,p.AUDITRANGE from AUDITITEM a left join AUDITPROCESSSET p on a.AUDITTYPE=p.id where a.ITEMORDER=" + next + " and a.AUDITTYPE=" + dst.Tables[0].Rows[0]["id"].ToString() + " ";
                             DataSet dsx = GetDataSets(sql4);
                             if (dsx.Tables[0].Rows.Count >= 1)
                             {
@@ -491,12 +491,12 @@ namespace GARTALIN
                             int nextOrder = count + 1;
                             string sql3 = "select min(ITEMORDER) from AUDITITEM where  ITEMORDER>=" + nextOrder + " and isusing=1 and account_units='" + dc + "' and AUDITTYPE=" + dst.Tables[0].Rows[0]["id"].ToString();
                             DataSet dsv = GetDataSets(sql3);
-                            int iv = 0;
+                            int next = 0;
                             if (dsv.Tables[0].Rows.Count >= 1 && dsv.Tables[0].Rows[0][0].ToString() != "")
                             {
-                                iv = int.Parse(dsv.Tables[0].Rows[0][0].ToString());
+                                next = int.Parse(dsv.Tables[0].Rows[0][0].ToString());
                             }
-                            string sql4 = "select a.*,p.AUDITRANGE from AUDITITEM a left join AUDITPROCESSSET p on a.AUDITTYPE=p.id where a.ITEMORDER=" + iv + " and a.AUDITTYPE=" + dst.Tables[0].Rows[0]["id"].ToString() + " ";
+                            string sql4 = "select a.*,p.AUDITRANGE from AUDITITEM a left join AUDITPROCESSSET p on a.AUDITTYPE=p.id where a.ITEMORDER=" + next + " and a.AUDITTYPE=" + dst.Tables[0].Rows[0]["id"].ToString() + " ";
                             DataSet dsx = GetDataSets(sql4);
                             if (dsx.Tables[0].Rows.Count >= 1)
                             {
@@ -719,17 +719,17 @@ namespace GARTALIN
             dt = GetDataSets(sql1).Tables[0];
             if (dt.Rows.Count > 0)
             {
-                int count = itemOrder + 1;
+                int nextOrder = itemOrder + 1;
                 //字段一 获取当前业务类型的流程最大值
-                string sql2 = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", count, dc, dt.Rows[0]["id"].ToString());
+                string sql2 = string.Format("select min(ITEMORDER) from AUDITITEM where  ITEMORDER>='{0}' and isusing=1 and ACCOUNT_UNITS='{1}' and AUDITTYPE={2}", nextOrder, dc, dt.Rows[0]["id"].ToString());
                 DataTable dsa = GetDataSets(sql2).Tables[0];
-                int ip = 0;
+                int next = 0;
                 if (dsa.Rows.Count >= 1 && dsa.Rows[0][0].ToString() != "")
                 {
-                    ip = int.Parse(dsa.Rows[0][0].ToString());
+                    next = int.Parse(dsa.Rows[0][0].ToString());
                 }
                 //字段三 根据上面两个个字段 把业务名字和类型赋值到按钮上
-                string sql3 = string.Format("select a.ItemName,a.id,a.AUDITITEMMAN,p.AUDITRANGE from AUDITITEM a left join AUDITPROCESSSET  p on a.AUDITTYPE=p.id where    a.ITEMORDER='{0}' and a.AUDITTYPE={1}", ip, dt.Rows[0]["id"].ToString());
+                string sql3 = string.Format("select a.ItemName,a.id,a.AUDITITEMMAN,p.AUDITRANGE from AUDITITEM a left join AUDITPROCESSSET  p on a.AUDITTYPE=p.id where    a.ITEMORDER='{0}' and a.AUDITTYPE={1}", next, dt.Rows[0]["id"].ToString());
                 dt = GetDataSets(sql3).Tables[0];
                 if (dt.Rows.Count >= 1)
                 {

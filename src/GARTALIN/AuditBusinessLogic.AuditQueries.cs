@@ -323,7 +323,6 @@ namespace GARTALIN
         private void AuditsOLD(string conStr, string userid, string dc, string barcode, int auditrange, Button aduitBtn, HiddenField hiditemid, HiddenField hidrange)
         {
             ConStr = conStr;
-            Button _auditBtn = aduitBtn;
 
             string Sqlmax = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataSet dsMax = GetDataSets(Sqlmax);
@@ -350,22 +349,22 @@ namespace GARTALIN
                 {
                     if (ListContainsId(dsget.Tables[0].Rows[0]["AUDITITEMMAN"].ToString(), userid))
                     {
-                        _auditBtn.Enabled = true;
-                        _auditBtn.Text = dsget.Tables[0].Rows[0]["ItemName"].ToString();
+                        aduitBtn.Enabled = true;
+                        aduitBtn.Text = dsget.Tables[0].Rows[0]["ItemName"].ToString();
                         hiditemid.Value = dsget.Tables[0].Rows[0]["id"].ToString();
                         hidrange.Value = dsget.Tables[0].Rows[0]["AUDITRANGE"].ToString();
                         return;
                     }
-                    _auditBtn.Enabled = true;
-                    _auditBtn.Text = "没有" + dsget.Tables[0].Rows[0]["ItemName"].ToString() + "权限";
-                    _auditBtn.Enabled = false;
+                    aduitBtn.Enabled = true;
+                    aduitBtn.Text = "没有" + dsget.Tables[0].Rows[0]["ItemName"].ToString() + "权限";
+                    aduitBtn.Enabled = false;
 
                 }
                 else
                 {
-                    _auditBtn.Enabled = true;
-                    _auditBtn.Text = "审核已完成";
-                    _auditBtn.Enabled = false;
+                    aduitBtn.Enabled = true;
+                    aduitBtn.Text = "审核已完成";
+                    aduitBtn.Enabled = false;
                 }
             }
         }
@@ -380,7 +379,7 @@ namespace GARTALIN
         /// <param name="auditrange">流程范围</param>
         public int AuditPower(string conStr, string userid, string dc, string barcode, int auditrange)
         {
-            int str = 0;
+            int power = 0;
             ConStr = conStr;
             string Sqlmax = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataSet dsMax = GetDataSets(Sqlmax);
@@ -406,26 +405,26 @@ namespace GARTALIN
                 {
                     if (ListContainsId(dsget.Tables[0].Rows[0]["AUDITITEMMAN"].ToString(), userid))
                     {
-                        str = 1;
+                        power = 1;
                     }
                     else
                     {
-                        str = 0;
+                        power = 0;
                     }
 
 
                 }
                 else
                 {
-                    str = 2;
+                    power = 2;
                 }
             }
-            return str;
+            return power;
         }
 
         public int AuditPower(string userid, string dc, string barcode, int auditrange)
         {
-            int str = 0;
+            int power = 0;
 
             string Sqlmax = string.Format("select max(a.ITEMORDER) from AUDITRECORD a where a.BARCODE='{0}' and a.states=1 and a.AUDITRANGE={1} and a.account_nuits='{2}'", EscapeSql(barcode), auditrange, EscapeSql(dc));
             DataSet dsMax = GetDataSets(Sqlmax);
@@ -451,20 +450,20 @@ namespace GARTALIN
                 {
                     if (ListContainsId(dsget.Tables[0].Rows[0]["AUDITITEMMAN"].ToString(), userid))
                     {
-                        str = 1;
+                        power = 1;
                     }
                     else
                     {
-                        str = 0;
+                        power = 0;
                     }
 
                 }
                 else
                 {
-                    str = 2;
+                    power = 2;
                 }
             }
-            return str;
+            return power;
         }
         #endregion
 
