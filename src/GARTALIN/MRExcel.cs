@@ -134,10 +134,6 @@ namespace GARTALIN
             {
                 ToExport();
             }
-            catch 
-            {
-                throw;
-            }
             finally
             {
                 // This runs after both success and failure, so a failed export still does not
@@ -151,10 +147,6 @@ namespace GARTALIN
             {
                 ToExport(index);
             }
-            catch
-            {
-                throw;
-            }
             finally
             {
                 KillExcelProcess();
@@ -165,10 +157,6 @@ namespace GARTALIN
             try
             {
                 ToExport();
-            }
-            catch
-            {
-                throw;
             }
             finally
             {
@@ -185,10 +173,6 @@ namespace GARTALIN
             {
                 ToExport(index);
             }
-            catch
-            {
-                throw;
-            }
             finally
             {
                 KillExcelProcess();
@@ -199,11 +183,6 @@ namespace GARTALIN
             }
         }
 
-        private string ToExcela()
-        {
-            return System.Configuration.ConfigurationManager.AppSettings["oracle"];
-        }
-        
         /// <summary>
         /// 导出
         /// </summary>
